@@ -1,0 +1,8 @@
+namespace AssemblyCSharp
+{
+	public struct GameEvent 
+	{
+		public string name;
+		public float delay;
+	}
+}

@@ -1,0 +1,7 @@
+namespace AssemblyCSharp
+{
+	public struct Grid {
+		public int x;
+		public int y;
+	}
+}
