@@ -98,7 +98,7 @@ public class GameManager : MonoBehaviour {
 	public int LastFeedBackSound;
 
 	//Game variables
-	public enum GameStatusList{Init, Loading, Ready, Paused, TimeUp, OutOfMoves, Failed, Completed};
+	public enum GameStatusList{Init, Loading, Ready, Paused, TimeUp, OutOfMoves, Failed, Completed, Shop};
 	public GameStatusList GameStatus = GameStatusList.Init;
 
 	//GameObjects
@@ -739,7 +739,7 @@ public class GameManager : MonoBehaviour {
 			{
 				PlaySound(ClickSound,1.0f);
 				
-				GameStatus = GameStatusList.Init;
+				GameStatus = GameStatusList.Shop;
 				
 				Instantiate(Resources.Load("Prefabs/Shop") as GameObject, this.transform.position, Quaternion.identity);
 			}
@@ -748,7 +748,7 @@ public class GameManager : MonoBehaviour {
 			{
 				PlaySound(ClickSound,1.0f);
 				
-				GameStatus = GameStatusList.Init;
+				GameStatus = GameStatusList.Shop;
 				
 				Instantiate(Resources.Load("Prefabs/Shop") as GameObject, this.transform.position, Quaternion.identity);
 			}

@@ -4,40 +4,6 @@ using AssemblyCSharp;
 
 public partial class LevelFactory
 {
-	// Current app version
-	public static int version = 46;
-
-	public static int CurrentChapter = 1;
-
-	public static bool IsGhostTownLocked = true;
-	public static bool IsBlueOceanLocked = true;
-
-	// total number of unlocked levels
-	public static int lastUnlockedLevel = 1;
-
-	public static int MaxLevels = 180;
-
-	// Number of levels in first chapter
-	public static int Ch1Levels = 26;
-
-	// Number of levels in second chapter
-	public static int Ch2Levels = 26;
-
-	// Number of levels in third chapter
-	public static int Ch3Levels = 26;
-
-	static List<LevelResult> LevelHistory = new List<LevelResult>();
-
-	public static int SoundVolume = 100;
-	public static int MusicVolume = 100;
-
-	public static int RubyCount = 2;
-	public static float RubyCountDown = 0;
-
-	public static bool NoAdsActive = false;
-
-	public static float TotalPurchases = 0;
-
 	public static int GetLevelChapterOffset()
 	{
 		
@@ -354,7 +320,7 @@ public partial class LevelFactory
 		}
 
 		LevelResult r = new LevelResult();
-		r.levelNumber = levelNumber;
+		r.levelNumber = 0;
 		r.score = 0;
 		r.seconds = 0;
 		r.stars = 0;
@@ -397,6 +363,120 @@ public partial class LevelFactory
 
 		return s;
 
+	}
+
+	// Builds level <number> from the text asset Resources/Levels.txt.
+	//
+	// The file holds one block a level; blocks are separated by a blank line:
+	//   level N          the block's level number, or "level default": the block used for
+	//                    every level number that has no block of its own
+	//   key value        one line for each argument of Level's constructor, named as the
+	//                    constructor names it: columnCount, rowCount, targetScore, maxMoves,
+	//                    seconds, fruitCount, scoreObjective, vegetablesCount, puzzleIndexNumber,
+	//                    bombs, boomExplosionDelay, timeBonus, hint, levelDifficulty,
+	//                    levelJuiceInterval, LevelJugInterval, levelTargetFish, puzzleReplacement
+	//                    (numbers, true/false; puzzleReplacement is an AddSprite name or nothing).
+	//                    -1 moves or -1 seconds means no such limit.
+	//   1 1 20 1 ...     then the map: rowCount lines of columnCount cell codes separated by
+	//                    spaces, top row first (the last line is row 0, the bottom).
+	// A key that a block leaves out takes the default block's value; a block without map
+	// lines takes the default block's map.
+	public static Level loadLevel(int number)
+	{
+		TextAsset levelsFile = Resources.Load("Levels") as TextAsset;
+
+		string[] lines = levelsFile.text.Replace("\r", string.Empty).Split('\n');
+
+		Dictionary<string, string> values = new Dictionary<string, string>();
+		List<string> mapLines = new List<string>();
+		List<string> levelMapLines = new List<string>();
+
+		readLevelBlock(lines, "default", values, mapLines);
+
+		if (readLevelBlock(lines, number.ToString(), values, levelMapLines) && levelMapLines.Count > 0) {
+			mapLines = levelMapLines;
+		}
+
+		int columnCount = int.Parse(values["columnCount"]);
+		int rowCount = int.Parse(values["rowCount"]);
+
+		int[,] map = new int[columnCount, rowCount];
+
+		for (int row = 0; row < rowCount; row++) {
+			int line = rowCount - 1 - row;
+
+			string[] cells = new string[0];
+			if (line < mapLines.Count) {
+				cells = mapLines[line].Split(new char[] { ' ', '\t' }, System.StringSplitOptions.RemoveEmptyEntries);
+			}
+
+			for (int column = 0; column < columnCount; column++) {
+				int code = 1;
+				if (column < cells.Length) {
+					code = int.Parse(cells[column]);
+				}
+				map[column, row] = code;
+			}
+		}
+
+		return new Level(
+			number,
+			map,
+			columnCount,
+			rowCount,
+			int.Parse(values["targetScore"]),
+			int.Parse(values["maxMoves"]),
+			float.Parse(values["seconds"], System.Globalization.CultureInfo.InvariantCulture),
+			int.Parse(values["fruitCount"]),
+			bool.Parse(values["scoreObjective"]),
+			int.Parse(values["vegetablesCount"]),
+			int.Parse(values["puzzleIndexNumber"]),
+			int.Parse(values["bombs"]),
+			int.Parse(values["boomExplosionDelay"]),
+			int.Parse(values["timeBonus"]),
+			bool.Parse(values["hint"]),
+			int.Parse(values["levelDifficulty"]),
+			int.Parse(values["levelJuiceInterval"]),
+			int.Parse(values["LevelJugInterval"]),
+			int.Parse(values["levelTargetFish"]),
+			values["puzzleReplacement"]
+		);
+	}
+
+	// Reads the block "level <name>": its key lines into values, its map lines into mapLines.
+	static bool readLevelBlock(string[] lines, string name, Dictionary<string, string> values, List<string> mapLines)
+	{
+		bool found = false;
+
+		for (int i = 0; i < lines.Length; i++) {
+			string line = lines[i].Trim();
+
+			if (!found) {
+				found = (line == "level " + name);
+				continue;
+			}
+
+			if (line == string.Empty || line.StartsWith("level ")) {
+				break;
+			}
+
+			int space = line.IndexOfAny(new char[] { ' ', '\t' });
+			string key = line;
+			string value = string.Empty;
+
+			if (space > 0) {
+				key = line.Substring(0, space);
+				value = line.Substring(space + 1).Trim();
+			}
+
+			if (char.IsDigit(key[0]) || key[0] == '-') {
+				mapLines.Add(line);
+			} else {
+				values[key] = value;
+			}
+		}
+
+		return found;
 	}
 
 }

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Elreno.Adrotator;
+using AssemblyCSharp;
 
 public class LevelMapGui : MonoBehaviour {
 

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class LevelMap : MonoBehaviour {
+
+	public enum MapItemsType {
+		Nothing = 1
+	}
+}
