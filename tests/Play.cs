@@ -1,0 +1,93 @@
+// What every test shares: the game started through the host as the console starts it, with its own
+// PlayerPrefs file and a seeded board, driven by the same taps, drags, keys and waits.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using AssemblyCSharp;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class Play : IDisposable
+{
+	protected readonly string Prefs = Path.Combine(Path.GetTempPath(), "fruitbump-" + Guid.NewGuid().ToString("N") + ".prefs");
+
+	protected Play() { Game.Output = null; }
+
+	public void Dispose() { if (File.Exists(Prefs)) File.Delete(Prefs); }
+
+	// Starts the game at the menu, as `dotnet run --project host` does.
+	protected string Start(int seed = 1) { return Game.Start(Prefs, seed); }
+
+	protected string Run(params string[] commands)
+	{
+		return string.Join("\n", commands.Select(Game.Run).Where(s => s.Length > 0));
+	}
+
+	protected static GameManager Manager { get { return GameManager.getInstance(); } }
+	protected static Level Board { get { return Manager.getLevel(); } }
+
+	// What the last frame drew: kind "texture", "label" or "button", front-most screen first.
+	protected static List<Drawn> Drawn(string kind) { return EngineHost.Drawn.Where(d => d.Kind == kind).ToList(); }
+	protected static bool Shows(string text) { return EngineHost.Drawn.Any(d => d.Text == text); }
+
+	protected static void Tap(Rect r) { Game.Tap(r.x + r.width / 2, r.y + r.height / 2); }
+
+	// Taps the button drawn over the texture of that name (the game draws a texture, then an empty button on it).
+	protected static void TapOn(string texture)
+	{
+		Drawn art = EngineHost.Drawn.First(d => d.Kind == "texture" && d.Text == texture);
+		Tap(art.Rect);
+	}
+
+	// Taps the first button drawn inside the texture of that name.
+	protected static void TapButtonIn(string texture)
+	{
+		Rect art = EngineHost.Drawn.First(d => d.Kind == "texture" && d.Text == texture).Rect;
+		Tap(Drawn("button").First(d => art.Contains(new Vector2(d.Rect.x + d.Rect.width / 2, d.Rect.y + d.Rect.height / 2))).Rect);
+	}
+
+	// Opens a level as the level map does (chapter and level set, scene LevelGame), then closes its cards.
+	protected void OpenLevel(int number, int seed = 1)
+	{
+		LevelFactory.CurrentChapter = number > LevelFactory.Ch1Levels + LevelFactory.Ch2Levels ? 3 : number > LevelFactory.Ch1Levels ? 2 : 1;
+		LevelFactory.CurrentLevel = number;
+		Game.Start(Prefs, seed, "LevelGame");
+		CloseCards();
+	}
+
+	// Taps the button of each objectives or hint card until play starts.
+	protected static void CloseCards()
+	{
+		for (int i = 0; i < 10 && Manager.GameStatus != GameManager.GameStatusList.Ready; i++)
+		{
+			Game.Wait(3);
+			if (GameObject.FindGameObjectWithTag("Objectives") != null) Tap(Drawn("button")[0].Rect);
+		}
+		Game.Wait(2);
+	}
+
+	// Swaps two neighbouring fruit by dragging one onto the other.
+	protected static void Swap(Fruit from, Fruit to)
+	{
+		Rect a, b;
+		EngineHost.ScreenRect(from.gameObject, out a);
+		EngineHost.ScreenRect(to.gameObject, out b);
+		Game.Drag(a.x + a.width / 2, a.y + a.height / 2, b.x + b.width / 2, b.y + b.height / 2);
+	}
+
+	protected static Fruit At(int column, int row) { return Board.getFruitAtLocation(column, row); }
+
+	// Plays the move the game itself would hint, then lets the board settle.
+	protected static void PlayHint(float settle = 3)
+	{
+		List<Fruit> hint = Board.getHint();
+		Assert.True(hint.Count >= 2, "no move left on the board");
+		Swap(hint[0], hint[1]);
+		Game.Wait(settle);
+	}
+
+	protected static string Pref(string key) { return PlayerPrefs.GetString(key, ""); }
+}
