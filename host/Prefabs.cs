@@ -218,6 +218,7 @@ public static class Art
 		if (name.Contains("Background")) { w = Screen.width; h = Screen.height; }
 		else if (name == "GamePlayHeaderTexture") { w = 480; h = 138; }
 		else if (name.StartsWith("Header")) { w = 480; h = 120; }
+		else if (name == "UserScoreBG" || name == "YourScoreBG") { w = 512; h = 80; }   // a leaderboard row
 		return new Texture2D(w, h) { name = name };
 	}
 
