@@ -24,7 +24,7 @@ public class Loading : MonoBehaviour {
 
 	private void Start()
 	{
-		if (!Started) {
+		if (!Started && instance == this) {
 			Started = true;
 			InvokeRepeating("GameTimer", 1, 1);
 		}
