@@ -255,4 +255,67 @@ public class BoardTests : Play
 		Assert.True(crab == null);
 		Assert.False(Board.IsCellLocked(crab.column, 2));
 	}
+
+	[Fact]
+	public void AFishSwimsAcrossAndABlastThroughItCountsItOffAndCompletesTheLevel()
+	{
+		OpenLevel(401);
+		Assert.Equal(3, Board.GetFishCount());
+		Transform fish = GameObject.FindGameObjectWithTag("fish").transform;
+		float x = fish.position.x;
+		Game.Wait(1);
+		Assert.True(fish.position.x > x);
+		Board.SetFishCount(1);
+		while (fish.position.x < 1.5f) Game.Wait(0.1f);
+		Fire(Mathf.RoundToInt(fish.position.x + 0.5f), Mathf.RoundToInt(fish.position.y), 2, 3);
+		Assert.Equal(0, Board.GetFishCount());
+		Assert.True(fish == null);
+		Assert.False(Manager.allowMove);
+	}
+
+	[Fact]
+	public void APepperDropsAndIsCollectedAtTheFloor()
+	{
+		OpenLevel(7);
+		PlayHint();
+		GameObject pepper = GameObject.FindGameObjectWithTag("vegetable");
+		Assert.NotNull(pepper);
+		Settle();
+		Fruit veg = pepper.GetComponent<Fruit>();
+		GameManager.VerticalHitDirect = false;
+		Fire(veg.column, Board.GetColumnFloor(veg.column), 1);
+		Assert.Equal(2, Board.GetVegetables());
+		Assert.True(pepper == null);
+	}
+
+	[Fact]
+	public void CherriesNeverMatchAndAFrozenCherryFailsTheLevel()
+	{
+		OpenLevel(4);
+		int moves = Board.getMoves();
+		Fruit cherry = At(1, 7);
+		Line(1, 7, 2, 7, 3, 8, 3, 7, "Cherries");
+		Assert.Equal(moves, Board.getMoves());
+		Assert.Same(cherry, At(1, 7));
+		OpenLevel(5);
+		Restart(typeof(IceCube), "LastFreezeTime");
+		At(1, 1).tag = At(6, 1).tag = "Cherries";
+		Game.Wait(12);
+		Assert.Equal(GameManager.GameStatusList.Failed, Manager.GameStatus);
+	}
+
+	[Fact]
+	public void ALevelOfBlockersCompletesWhenTheLastOneGoes()
+	{
+		OpenLevel(5);
+		Board.setScore(Board.getScoreGoal());
+		foreach (int c in new[] { 5, 0, 3, 3 })
+			if (Count("ice") > 0)
+			{
+				Assert.True(Manager.allowMove);
+				Line(c, 1, c + 1, 1, c + 2, 2, c + 2, 1);
+			}
+		Assert.Equal(0, Count("ice"));
+		Assert.False(Manager.allowMove);
+	}
 }
