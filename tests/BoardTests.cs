@@ -32,6 +32,11 @@ public class BoardTests : Play
 		Line(c, r, s + 1, r, t, m, t, r, Y, settle);
 	}
 
+	// A jug next to the cell (above it, below on the top row), fired by a swap once the board stands still: its blast covers the cell.
+	static void Blast(int c, int r) { Settle(); Fire(c, r < 8 ? r + 1 : r - 1, 2, 3); }
+	static void Until(System.Func<bool> done, float most = 60) { for (float t = 0; t < most && !done(); t += 0.5f) Game.Wait(0.5f); Assert.True(done()); }
+	// The creatures standing over fruit, found where the board keeps them.
+	static T[] All<T>() where T : Component { return Enumerable.Range(0, 72).Select(i => Board.getGhostAtLocation(i % 8, i / 8)).Where(g => g && g.GetComponent<T>()).Select(g => g.GetComponent<T>()).ToArray(); }
 	static int Corals() { return Enumerable.Range(0, 72).Count(i => Map(i % 8, i / 8) == 65); }
 	static int Map(int c, int r) { return Board.getLevelMapItemAtLocation(c, r); }
 	static T Item<T>(int c, int r) where T : Component { GameObject o = Board.getGameObjectAtLocation(c, r); return o ? o.GetComponent<T>() : null; }
@@ -203,15 +208,38 @@ public class BoardTests : Play
 	}
 
 	[Fact]
+	public void TheAngryWitchAlsoFreezesTheFruitSheLeaves()
+	{
+		OpenLevel(164);
+		Witch angry = Board.getGhostAtLocation(3, 3).GetComponent<Witch>();
+		var left = new System.Collections.Generic.HashSet<(int, int)>();
+		Until(() => { left.Add((angry.column, angry.row)); return Count("ice") > 0; });
+		IceCube ice = GameObject.FindGameObjectWithTag("ice").GetComponent<IceCube>();
+		Assert.Contains((ice.column, ice.row), left);
+		Assert.NotEqual((ice.column, ice.row), (angry.column, angry.row));
+	}
+
+	[Fact]
+	public void TheBlackGhostDropsPumpkinsAndTheAngryOneDropsGhosts()
+	{
+		OpenLevel(165);
+		Until(() => Count("brick") > 0 && All<Ghost>().Length > 0);
+		Pumpkin pumpkin = GameObject.FindGameObjectWithTag("brick").GetComponent<Pumpkin>();
+		Assert.Equal(50, Map(pumpkin.column, pumpkin.row));
+		Assert.False(At(pumpkin.column, pumpkin.row));
+	}
+
+	[Fact]
 	public void ClamTakesOnlyBlastsAndSeaShellTakesMatches()
 	{
 		OpenLevel(402);
-		Line(0, 1, 0, 2, 1, 3, 0, 3);
-		Assert.Equal(63, Map(0, 0));
 		SeaShell shell = Item<SeaShell>(2, 0);
+		Line(0, 1, 1, 1, 2, 2, 2, 1);
+		Assert.Equal(63, Map(0, 0));
+		Assert.Equal(2, shell.health);
 		Fire(1, 1, 2);
 		Assert.Equal(1, Map(0, 0));
-		Assert.True(shell.health < 3);
+		Assert.True(shell == null || shell.health < 2);
 	}
 
 	[Fact]
@@ -240,6 +268,59 @@ public class BoardTests : Play
 		var near = new[] { (5, 0), (7, 0), (6, 1) };
 		for (int i = 0; i < 40 && !near.Any(c => Map(c.Item1, c.Item2) == 65); i++) Game.Wait(0.5f);
 		Assert.Contains(near, c => Map(c.Item1, c.Item2) == 65);
+	}
+
+	[Fact]
+	public void TheStarfishJumpsOntoAFruitLeavingCoralAndTakesALineThenABlast()
+	{
+		OpenLevel(403);
+		Restart(typeof(Coral), "LastSpreadTime");
+		StarFish star = Item<StarFish>(3, 0);
+		Until(() => star.column != 3 || star.row != 0);
+		Game.Wait(2);
+		int c = star.column, r = star.row;
+		Assert.Equal(new[] { 65, 66 }, new[] { Map(3, 0), Map(c, r) });
+		Assert.False(At(c, r));
+		GameManager.VerticalHitDirect = false;
+		Fire(c, r < 8 ? r + 1 : r - 1, 1, 3);
+		Assert.Equal(2, star.health);
+		Blast(c, r);
+		Assert.True(star == null);
+		Assert.Equal(1, Map(c, r));
+	}
+
+	[Fact]
+	public void TheSeaHorseWandersAndBreedsAndABlastRemovesIt()
+	{
+		OpenLevel(404);
+		Restart(typeof(SeaHorse), "LastBreedingTime");
+		SeaHorse horse = Board.getGhostAtLocation(2, 5).GetComponent<SeaHorse>();
+		Until(() => All<SeaHorse>().Length == 2);
+		SeaHorse young = All<SeaHorse>().Single(h => h != horse);
+		Assert.True(young.transform.localScale.x < 1);
+		int c = young.column, r = young.row;
+		Assert.True(Board.IsCellLocked(c, r));
+		Blast(c, r);
+		Assert.True(young == null);
+		Assert.False(Board.IsCellLocked(c, r));
+	}
+
+	[Fact]
+	public void PufferfishSwimAndBlastsHitThemOncePuffedTheBigOneShrinkingFirst()
+	{
+		OpenLevel(405);
+		PuffFish small = All<PuffFish>().Single(f => !f.BigFish), big = All<PuffFish>().Single(f => f.BigFish);
+		var start = (small.column, small.row);
+		Game.Wait(3);
+		Assert.NotEqual(start, (small.column, small.row));
+		FieldInfo puffed = typeof(PuffFish).GetField("isPuffed", BindingFlags.NonPublic | BindingFlags.Instance);
+		foreach (PuffFish fish in new[] { small, big })
+		{
+			Until(() => (bool)puffed.GetValue(fish));
+			Blast(fish.column, fish.row);
+		}
+		Assert.True(small == null);
+		Assert.True(big != null && !big.BigFish);
 	}
 
 	[Fact]
