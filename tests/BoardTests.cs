@@ -352,6 +352,8 @@ public class BoardTests : Play
 		Assert.Equal(0, Board.GetFishCount());
 		Assert.True(fish == null);
 		Assert.False(Manager.allowMove);
+		// the leftover specials fire and run out, then the level complete board comes
+		Until(() => EngineHost.SceneObjects().Any(o => o.GetComponent<GuiLevelComplete>() != null), 90);
 	}
 
 	[Fact]

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using AssemblyCSharp;
 using UnityEngine;
 using Xunit;
@@ -14,7 +15,19 @@ public abstract class Play : IDisposable
 {
 	protected readonly string Prefs = Path.Combine(Path.GetTempPath(), "fruitbump-" + Guid.NewGuid().ToString("N") + ".prefs");
 
-	protected Play() { Game.Output = null; }
+	protected Play()
+	{
+		Game.Output = null;
+		foreach (var s in firstStatics)
+			s.Key.SetValue(null, s.Value is System.Collections.ICollection && ((System.Collections.ICollection)s.Value).Count == 0 ? Activator.CreateInstance(s.Value.GetType()) : s.Value);
+	}
+
+	// Each test runs as a new start of the program would: the game's static fields as they first were.
+	static readonly List<KeyValuePair<FieldInfo, object>> firstStatics = typeof(GameManager).Assembly.GetTypes()
+		.Where(t => !t.IsGenericTypeDefinition)
+		.SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+		.Where(f => !f.IsLiteral && !f.IsInitOnly)
+		.Select(f => new KeyValuePair<FieldInfo, object>(f, f.GetValue(null))).ToList();
 
 	public void Dispose() { if (File.Exists(Prefs)) File.Delete(Prefs); }
 
