@@ -13,8 +13,7 @@ public class BackgroundTests : Play
 	// From the menu (so the kept singletons live), into a level as the level map sends a player there.
 	static void Go(int number)
 	{
-		LevelFactory.CurrentChapter = number > 400 ? 3 : number > 160 ? 2 : 1;
-		LevelFactory.CurrentLevel = number;
+		Choose(number);
 		Application.LoadLevel("LevelGame");
 		Game.Wait(1);
 		CloseCards();

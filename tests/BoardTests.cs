@@ -34,7 +34,6 @@ public class BoardTests : Play
 
 	// A jug next to the cell (above it, below on the top row), fired by a swap once the board stands still: its blast covers the cell.
 	static void Blast(int c, int r) { Settle(); Fire(c, r < 8 ? r + 1 : r - 1, 2, 3); }
-	static void Until(System.Func<bool> done, float most = 60) { for (float t = 0; t < most && !done(); t += 0.5f) Game.Wait(0.5f); Assert.True(done()); }
 	// The creatures standing over fruit, found where the board keeps them.
 	static T[] All<T>() where T : Component { return Enumerable.Range(0, 72).Select(i => Board.getGhostAtLocation(i % 8, i / 8)).Where(g => g && g.GetComponent<T>()).Select(g => g.GetComponent<T>()).ToArray(); }
 	static int Corals() { return Enumerable.Range(0, 72).Count(i => Map(i % 8, i / 8) == 65); }
@@ -213,7 +212,7 @@ public class BoardTests : Play
 		OpenLevel(164);
 		Witch angry = Board.getGhostAtLocation(3, 3).GetComponent<Witch>();
 		var left = new System.Collections.Generic.HashSet<(int, int)>();
-		Until(() => { left.Add((angry.column, angry.row)); return Count("ice") > 0; });
+		Assert.True(WaitFor(() => { left.Add((angry.column, angry.row)); return Count("ice") > 0; }, 60));
 		IceCube ice = GameObject.FindGameObjectWithTag("ice").GetComponent<IceCube>();
 		Assert.Contains((ice.column, ice.row), left);
 		Assert.NotEqual((ice.column, ice.row), (angry.column, angry.row));
@@ -223,7 +222,7 @@ public class BoardTests : Play
 	public void TheBlackGhostDropsPumpkinsAndTheAngryOneDropsGhosts()
 	{
 		OpenLevel(165);
-		Until(() => Count("brick") > 0 && All<Ghost>().Length > 0);
+		Assert.True(WaitFor(() => Count("brick") > 0 && All<Ghost>().Length > 0, 60));
 		Pumpkin pumpkin = GameObject.FindGameObjectWithTag("brick").GetComponent<Pumpkin>();
 		Assert.Equal(50, Map(pumpkin.column, pumpkin.row));
 		Assert.False(At(pumpkin.column, pumpkin.row));
@@ -276,7 +275,7 @@ public class BoardTests : Play
 		OpenLevel(403);
 		Restart(typeof(Coral), "LastSpreadTime");
 		StarFish star = Item<StarFish>(3, 0);
-		Until(() => star.column != 3 || star.row != 0);
+		Assert.True(WaitFor(() => star.column != 3 || star.row != 0, 60));
 		Game.Wait(2);
 		int c = star.column, r = star.row;
 		Assert.Equal(new[] { 65, 66 }, new[] { Map(3, 0), Map(c, r) });
@@ -295,7 +294,7 @@ public class BoardTests : Play
 		OpenLevel(404);
 		Restart(typeof(SeaHorse), "LastBreedingTime");
 		SeaHorse horse = Board.getGhostAtLocation(2, 5).GetComponent<SeaHorse>();
-		Until(() => All<SeaHorse>().Length == 2);
+		Assert.True(WaitFor(() => All<SeaHorse>().Length == 2, 60));
 		SeaHorse young = All<SeaHorse>().Single(h => h != horse);
 		Assert.True(young.transform.localScale.x < 1);
 		int c = young.column, r = young.row;
@@ -316,7 +315,7 @@ public class BoardTests : Play
 		FieldInfo puffed = typeof(PuffFish).GetField("isPuffed", BindingFlags.NonPublic | BindingFlags.Instance);
 		foreach (PuffFish fish in new[] { small, big })
 		{
-			Until(() => (bool)puffed.GetValue(fish));
+			Assert.True(WaitFor(() => (bool)puffed.GetValue(fish), 60));
 			Blast(fish.column, fish.row);
 		}
 		Assert.True(small == null);
@@ -353,7 +352,7 @@ public class BoardTests : Play
 		Assert.True(fish == null);
 		Assert.False(Manager.allowMove);
 		// the leftover specials fire and run out, then the level complete board comes
-		Until(() => EngineHost.SceneObjects().Any(o => o.GetComponent<GuiLevelComplete>() != null), 90);
+		Assert.True(WaitFor(() => EngineHost.SceneObjects().Any(o => o.GetComponent<GuiLevelComplete>() != null), 90));
 	}
 
 	[Fact]

@@ -9,19 +9,6 @@ using Xunit;
 
 public class EndTests : Play
 {
-	static bool WaitFor(Func<bool> done, float seconds = 30)
-	{
-		for (float t = 0; t < seconds && !done(); t += 0.25f) Game.Wait(0.25f);
-		return done();
-	}
-
-	static List<Drawn> ButtonsIn(string texture)
-	{
-		Drawn art = Drawn("texture").FirstOrDefault(d => d.Text == texture);
-		if (art == null) return new List<Drawn>();
-		return Drawn("button").Where(b => art.Rect.Contains(new Vector2(b.Rect.x + b.Rect.width / 2, b.Rect.y + b.Rect.height / 2))).ToList();
-	}
-
 	// The level-complete board has dropped its Continue sign: Continue and Share can be tapped.
 	static bool ContinueShown() { return ButtonsIn("Continue").Count == 2; }
 

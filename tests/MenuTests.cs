@@ -2,7 +2,6 @@
 // invites, links, achievements, chapters and the level map, each driven from the menu as a player would.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using Elreno.Adrotator;
@@ -15,17 +14,6 @@ public class MenuTests : Play
 	const string ThreeLevelsPlayed = "i\tlevels\t4\ns\tlevel-1\t1,900,30,2\ns\tlevel-2\t2,1500,40,3\ns\tlevel-3\t3,700,20,1\n";
 
 	static MenuGui Menu { get { return MenuGui.getInstance(); } }
-
-	static string TapCentre(Rect r)
-	{
-		return Game.Run(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", r.x + r.width / 2, r.y + r.height / 2));
-	}
-
-	// Taps the texture of that name through the console command, returning what was printed (url lines).
-	static string TapPrinting(string texture)
-	{
-		return TapCentre(Drawn("texture").First(d => d.Text == texture).Rect);
-	}
 
 	// Whether the screen made from Prefabs/<prefab> is up.
 	static bool Open(string prefab) { return GameObject.Find(prefab + "(Clone)") != null; }
@@ -228,19 +216,19 @@ public class MenuTests : Play
 	public void SocialAndJewelMashButtonsOpenTheirUrls()
 	{
 		Start();
-		Assert.Contains("url https://plus.google.com/117468886293581532405", TapPrinting("GooglePlusTexture"));
-		Assert.Contains("url https://www.facebook.com/FruitBump", TapPrinting("FacebookTexture"));
-		Assert.Contains("url https://twitter.com/fruitbump", TapPrinting("TwitterTexture"));
+		Assert.Contains("url https://plus.google.com/117468886293581532405", TapOn("GooglePlusTexture"));
+		Assert.Contains("url https://www.facebook.com/FruitBump", TapOn("FacebookTexture"));
+		Assert.Contains("url https://twitter.com/fruitbump", TapOn("TwitterTexture"));
 		Assert.Contains("url https://www.facebook.com/FruitBump",
-			TapCentre(new Rect(Screen.width * 0.07f, Screen.height * 0.57f, Screen.width * 0.26f, Screen.height * 0.085f)));
-		Assert.Contains("url market://details?id=com.elreno.jewelmash", TapPrinting("JewelMashImage"));
+			Tap(new Rect(Screen.width * 0.07f, Screen.height * 0.57f, Screen.width * 0.26f, Screen.height * 0.085f)));
+		Assert.Contains("url market://details?id=com.elreno.jewelmash", TapOn("JewelMashImage"));
 		Assert.Equal("LevelMenu", EngineHost.SceneName);
 
 		TapOn("PlayButton");
 		Game.Wait(2);
 		TapButtonIn("ClassicBoards0");
 		Game.Wait(1);
-		Assert.Contains("url market://details?id=com.elreno.jewelmash", TapPrinting("JewelMashIcon"));
+		Assert.Contains("url market://details?id=com.elreno.jewelmash", TapOn("JewelMashIcon"));
 		Assert.Equal("LevelMap", EngineHost.SceneName);
 	}
 

@@ -2,6 +2,7 @@
 // PlayerPrefs file and a seeded board, driven by the same taps, drags, keys and waits.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -46,27 +47,47 @@ public abstract class Play : IDisposable
 	protected static List<Drawn> Drawn(string kind) { return EngineHost.Drawn.Where(d => d.Kind == kind).ToList(); }
 	protected static bool Shows(string text) { return EngineHost.Drawn.Any(d => d.Text == text); }
 
-	protected static void Tap(Rect r) { Game.Tap(r.x + r.width / 2, r.y + r.height / 2); }
+	// Taps the middle of a rectangle as the console's `tap` does; returns what that printed (url lines and the like).
+	protected static string Tap(Rect r)
+	{
+		return Game.Run(string.Format(CultureInfo.InvariantCulture, "tap {0} {1}", r.x + r.width / 2, r.y + r.height / 2));
+	}
 
 	// Taps the button drawn over the texture of that name (the game draws a texture, then an empty button on it).
-	protected static void TapOn(string texture)
+	protected static string TapOn(string texture)
 	{
-		Drawn art = EngineHost.Drawn.First(d => d.Kind == "texture" && d.Text == texture);
-		Tap(art.Rect);
+		return Tap(EngineHost.Drawn.First(d => d.Kind == "texture" && d.Text == texture).Rect);
+	}
+
+	// The buttons drawn inside the texture of that name (none when it is not drawn).
+	protected static List<Drawn> ButtonsIn(string texture)
+	{
+		Drawn art = Drawn("texture").FirstOrDefault(d => d.Text == texture);
+		if (art == null) return new List<Drawn>();
+		return Drawn("button").Where(b => art.Rect.Contains(new Vector2(b.Rect.x + b.Rect.width / 2, b.Rect.y + b.Rect.height / 2))).ToList();
 	}
 
 	// Taps the first button drawn inside the texture of that name.
-	protected static void TapButtonIn(string texture)
+	protected static void TapButtonIn(string texture) { Tap(ButtonsIn(texture).First().Rect); }
+
+	// Runs frames until done() holds, or the seconds of game time have passed; says whether it holds.
+	protected static bool WaitFor(Func<bool> done, float seconds = 30)
 	{
-		Rect art = EngineHost.Drawn.First(d => d.Kind == "texture" && d.Text == texture).Rect;
-		Tap(Drawn("button").First(d => art.Contains(new Vector2(d.Rect.x + d.Rect.width / 2, d.Rect.y + d.Rect.height / 2))).Rect);
+		for (float t = 0; t < seconds && !done(); t += 0.25f) Game.Wait(0.25f);
+		return done();
+	}
+
+	// The level the level map hands on: its chapter and number.
+	protected static void Choose(int number)
+	{
+		LevelFactory.CurrentChapter = number > LevelFactory.Ch1Levels + LevelFactory.Ch2Levels ? 3 : number > LevelFactory.Ch1Levels ? 2 : 1;
+		LevelFactory.CurrentLevel = number;
 	}
 
 	// Opens a level as the level map does (chapter and level set, scene LevelGame), then closes its cards.
 	protected void OpenLevel(int number, int seed = 1)
 	{
-		LevelFactory.CurrentChapter = number > LevelFactory.Ch1Levels + LevelFactory.Ch2Levels ? 3 : number > LevelFactory.Ch1Levels ? 2 : 1;
-		LevelFactory.CurrentLevel = number;
+		Choose(number);
 		Game.Start(Prefs, seed, "LevelGame");
 		CloseCards();
 	}
