@@ -32,7 +32,7 @@ public static class GameServer
     {
         if (!Uri.TryCreate(url ?? "", UriKind.Absolute, out Uri uri)) return null;
         var fields = Query(uri.Query);
-        if (form != null) foreach (var kv in FormFields(form)) fields[kv.Key] = kv.Value;
+        if (form != null) foreach (var kv in form.fields) fields[kv.Key] = kv.Value;
         string ac = fields.TryGetValue("ac", out var a) ? a : "";
         string at = uri.Host + uri.AbsolutePath;
 
@@ -106,11 +106,6 @@ public static class GameServer
             d[Uri.UnescapeDataString(key.Replace('+', ' '))] = Uri.UnescapeDataString(value.Replace('+', ' '));
         }
         return d;
-    }
-
-    static IEnumerable<KeyValuePair<string, string>> FormFields(UnityEngine.WWWForm form)
-    {
-        return form.fields;
     }
 
     static string Field(Dictionary<string, string> fields, string key)
