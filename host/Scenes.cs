@@ -26,15 +26,15 @@ public static class Scenes
 		MainCamera(new Vector3(0f, 0f, -10f), 16f);
 
 		// The kept singletons (DontDestroyOnLoad in their Awake), made before MenuGui, whose Awake uses them.
-		Done(Object("Loading", typeof(Loading)));
-		Done(Object("Achievements", typeof(Achievements)));
-		Done(Object("SocialConnect", typeof(SocialConnect)));
-		Done(Object("Store", typeof(Store)));
+		Prefabs.Done(Object("Loading", typeof(Loading)));
+		Prefabs.Done(Object("Achievements", typeof(Achievements)));
+		Prefabs.Done(Object("SocialConnect", typeof(SocialConnect)));
+		Prefabs.Done(Object("Store", typeof(Store)));
 
 		GameObject menu = Object("MenuGui");
 		Prefabs.Audio(menu, "MenuMusic");
 		menu.AddComponent<MenuGui>().RateUsPrefab = Prefabs.Get("RateUs");
-		Done(menu);
+		Prefabs.Done(menu);
 
 		MainMenuAnimation anim = Object("MainMenuAnimation").AddComponent<MainMenuAnimation>();
 		anim.FruitPrefab = Prefabs.Get("MenuFruit");
@@ -47,7 +47,7 @@ public static class Scenes
 		GameObject chapters = Object("Chapters");
 		Prefabs.Audio(chapters, "ChaptersMusic");
 		chapters.AddComponent<Chapters>();
-		Done(chapters);
+		Prefabs.Done(chapters);
 	}
 
 	static void LevelMap()
@@ -58,13 +58,13 @@ public static class Scenes
 		GameObject camera = MainCamera(new Vector3(0f, 0f, -10f), 5f);
 		camera.AddComponent<CharacterController>();
 		camera.AddComponent<LevelMapMove>();
-		Done(camera);
+		Prefabs.Done(camera);
 
 		// Store finds the level map by this name after a chapter is bought.
 		GameObject map = Object("levelMapGUIManager");
 		Prefabs.Audio(map, "LevelMapMusic");
 		map.AddComponent<LevelMapGui>();
-		Done(map);
+		Prefabs.Done(map);
 	}
 
 	static void LevelGame()
@@ -73,7 +73,7 @@ public static class Scenes
 
 		GameObject background = Object("Background");
 		background.AddComponent<GUITexture>();
-		Done(background);
+		Prefabs.Done(background);
 
 		// GameManager with its three AudioSources ([0] music, [1] heartbeat, [2] fan) and the PoolManager.
 		GameObject controller = Object("GameManager", "GameController");
@@ -92,7 +92,7 @@ public static class Scenes
 		pool.GlassExplosionEffectPrefab = Prefabs.Effect("GlassExplosionEffect", false, typeof(FruitTagMaterial));
 		pool.JugExplosionEffectPrefab = Prefabs.Effect("JugExplosionEffect", false, typeof(FruitTagMaterial));
 		pool.ScoreTextPrefab = Prefabs.Get("ScoreText");
-		Done(controller);
+		Prefabs.Done(controller);
 
 		Object("BackgroundAnimations").AddComponent<BackgroundAnimations>().BubblePrefab = Prefabs.Get("Bubble");
 
@@ -123,6 +123,4 @@ public static class Scenes
 		foreach (Type t in scripts) go.AddComponent(t);
 		return go;
 	}
-
-	static GameObject Done(GameObject go) { return Prefabs.Done(go); }
 }
