@@ -54,8 +54,8 @@ public static class Scenes
 	{
 		// LevelMapMove moves the main camera through its CharacterController (arrow keys, drags). Both it
 		// and LevelMapGui leave on the back key; the camera is made first, so LevelMapGui's later LoadLevel
-		// (Chapters) is the one that counts.
-		GameObject camera = MainCamera(new Vector3(0f, 0f, -10f), 5f);
+		// (Chapters) is the one that counts. The camera is above the map: a drag step is scaled by its height.
+		GameObject camera = MainCamera(new Vector3(0f, 10f, 0f), 5f);
 		camera.AddComponent<CharacterController>();
 		camera.AddComponent<LevelMapMove>();
 		Prefabs.Done(camera);

@@ -95,10 +95,17 @@ public class BackgroundTests : Play
 
 		Start();
 		TapOn("AchievementsTexture");
-		for (int i = 0; i < 6; i++) Game.Key("DownArrow");   // the list scrolls to its seventh item
+		Game.Wait(0.1f);
+		float top = Drawn("label").Single(d => d.Text == "Star Hunter").Rect.y;
+		Game.Drag(240, 600, 240, 590);   // a short drag up: the rows move up and glide on to the seventh item
+		Assert.True(Drawn("label").Single(d => d.Text == "Star Hunter").Rect.y < top, "the drag moved nothing");
+		Game.Wait(2);
 		Assert.Contains(Drawn("texture"), d => d.Text == "JuiceManiacUnlocked");
 		Assert.True(Shows("100 juices created"));
 		Assert.DoesNotContain(Drawn("texture"), d => d.Text == "RubyMasterUnlocked");
+		Game.Drag(240, 600, 240, 300);   // a long one glides to the list's end and stops there
+		Game.Wait(3);
+		Assert.True(Shows("Score Legend") && !Shows("Juice Maniac"));
 	}
 
 	[Fact]
@@ -162,11 +169,17 @@ public class BackgroundTests : Play
 		Assert.Equal(LevelFactory.getTotalStars(), saved.Stars);
 		Assert.Equal("11", saved.Fields["levelNumber"]);
 
+		for (int i = 1; i <= 12; i++)   // other players below: two pages on the server
+			GameServer.Scores.Add(new GameServer.Entry { UserId = "p" + i, Name = "Player " + i, Score = saved.Score - i });
 		Application.LoadLevel("LevelMenu");
 		Game.Wait(1);
 		TapOn("HighScoresButton");
 		Game.Wait(3);
 		Assert.True(Shows(FB.TestUserName) && Shows(LevelFactory.getTotalStars().ToString()), "not listed");
+		Assert.False(Shows("Player 10"));
+		Game.Drag(240, 600, 240, 300);   // past the end of page 1: page 2 is asked for and its rows appear
+		Game.Wait(3);
+		Assert.True(Shows("Player 10") && Shows("Player 12"), "page 2 not shown");
 	}
 
 	[Fact]
@@ -234,7 +247,7 @@ public class BackgroundTests : Play
 	}
 
 	[Fact]
-	public void LevelMapCameraMovesWithTheArrowKeys()
+	public void LevelMapCameraMovesWithTheArrowKeysAndADrag()
 	{
 		Start();
 		TapOn("PlayButton");
@@ -250,6 +263,12 @@ public class BackgroundTests : Play
 		Game.Key("LeftArrow");
 		Game.Key("DownArrow");
 		Assert.Equal(p + new Vector3(0.5f, 0f, 0f), Camera.main.transform.position);
+		p = Camera.main.transform.position;
+		Game.Drag(240, 700, 200, 600);   // the map follows the finger: the camera goes right and back, then glides on
+		Vector3 dragged = Camera.main.transform.position;
+		Assert.True(dragged.x > p.x && dragged.z < p.z && dragged.y == p.y, "the drag moved nothing");
+		Game.Wait(1);
+		Assert.True(Camera.main.transform.position.x > dragged.x && Camera.main.transform.position.z < dragged.z, "no glide");
 	}
 
 	[Fact]

@@ -1,5 +1,5 @@
 // Stands in for the Unity engine: Input, fed by the host (EngineHost.SetMouse, PressKey) once a frame.
-// Mouse position in Unity's screen convention (origin bottom-left); no touches.
+// Mouse position in Unity's screen convention (origin bottom-left); as on Android, the held mouse is also one touch.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -69,7 +69,13 @@ namespace UnityEngine
 		public static bool GetKey(KeyCode key) { return keys.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return keys.Contains(key); }
 
-		public static int touchCount { get { return 0; } }
-		public static Touch GetTouch(int index) { return new Touch(); }
+		// One touch from the press frame to the release frame: Began, then Moved or Stationary, then Ended.
+		public static int touchCount { get { return down || wasDown ? 1 : 0; } }
+		public static Touch GetTouch(int index)
+		{
+			TouchPhase phase = !wasDown ? TouchPhase.Began : !down ? TouchPhase.Ended
+				: x != prevX || y != prevY ? TouchPhase.Moved : TouchPhase.Stationary;
+			return new Touch { position = mousePosition, deltaPosition = new Vector2(x - prevX, prevY - y), phase = phase };
+		}
 	}
 }
