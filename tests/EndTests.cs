@@ -70,8 +70,8 @@ public class EndTests : Play
 		Assert.Contains(GameServer.Scores, e => e.Fields["levelNumber"] == "1" && e.Fields["levelScore"] == score.ToString());
 		Assert.Equal(2, LevelFactory.UnlockEffectLevel);
 
-		Tap(ButtonsIn("Continue")[1].Rect);
-		Assert.Contains(FB.Requests, r => r.StartsWith("Feed") && r.Contains("Level 1 with 3 stars and " + score + " points"));
+		Assert.Contains("facebook feed I just completed Level 1 in Fruit Bump! I have passed Level 1 with 3 stars and " + score + " points.",
+			Tap(ButtonsIn("Continue")[1].Rect));
 
 		Tap(ButtonsIn("Continue")[0].Rect);
 		Game.Wait(1);

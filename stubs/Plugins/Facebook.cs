@@ -2,7 +2,7 @@
 // callback delegates, as SocialConnect calls them. Nothing leaves the machine: Init marks the SDK
 // initialised, Login signs a local test user in with the permissions asked, /me/permissions answers
 // those permissions in Facebook's JSON format, and every other call answers plainly. Every call is
-// recorded, in order, in FB.Requests so tests can read what the game asked.
+// recorded, in order, in FB.Requests so tests can read what the game asked; a feed post is also printed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -103,6 +103,7 @@ public static class FB
     {
         Requests.Add("Feed toId=" + toId + "; link=" + link + "; linkName=" + linkName + "; linkCaption=" + linkCaption
             + "; linkDescription=" + linkDescription + "; picture=" + picture);
+        if (UnityEngine.EngineHost.Print != null) UnityEngine.EngineHost.Print("facebook feed " + linkName + " " + linkCaption);
         Answer(callback, "{\"id\":\"" + UserId + "_1\"}");
     }
 

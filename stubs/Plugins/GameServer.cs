@@ -3,7 +3,7 @@
 //   leaderboards.php?ac=save   (www.fruitgame.example) a player's scores, sent after a level when signed in;
 //   stats.php                  (www.fruitgame.example) one level's play statistics;
 //   leaderboards2.php?ac=list  (leaderboard.example)   one page of the leaderboard, ranked by score.
-// It keeps what it receives in memory, in Scores and Stats. Any other URL is not served (null).
+// It keeps what it receives in memory, in Scores and Stats, and prints each stats post. Any other URL is not served (null).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -39,6 +39,8 @@ public static class GameServer
         if (at == "www.fruitgame.example/fruitbump/server/stats.php")
         {
             Stats.Add(fields);
+            if (UnityEngine.EngineHost.Print != null)
+                UnityEngine.EngineHost.Print("server stats " + string.Join(" ", fields.Select(kv => kv.Key + "=" + kv.Value)));
             return "{\"result\":\"ok\"}";
         }
         if (at == "www.fruitgame.example/fruitbump/server/leaderboards.php" && ac == "save")
