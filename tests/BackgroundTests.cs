@@ -92,6 +92,16 @@ public class BackgroundTests : Play
 		}
 		Assert.Equal(100f, PlayerPrefs.GetFloat("Ach-JuiceManiac"));
 		Assert.True(banner, "no slide-in banner");
+		Go(12);
+		Fail();
+		Assert.Equal(0f, PlayerPrefs.GetFloat("Ach-MasterOfDisaster"));
+		Go(1);
+		Board.setMoves(1);
+		PlayHint(0);
+		banner = false;
+		for (int f = 0; f < 300; f++) { Game.Frames(1); banner |= Shows("Master of Disaster"); }
+		Assert.True(banner && Drawn("texture").Any(d => d.Text == "OutOfMovesTexture"), "failing level 1 not announced");
+		Assert.Equal(100f, PlayerPrefs.GetFloat("Ach-MasterOfDisaster"));
 
 		Start();
 		TapOn("AchievementsTexture");
@@ -101,7 +111,7 @@ public class BackgroundTests : Play
 		Assert.True(Drawn("label").Single(d => d.Text == "Star Hunter").Rect.y < top, "the drag moved nothing");
 		Game.Wait(2);
 		Assert.Contains(Drawn("texture"), d => d.Text == "JuiceManiacUnlocked");
-		Assert.True(Shows("100 juices created"));
+		Assert.True(Shows("100 juices created") && Shows("Level 1 failed"));
 		Assert.DoesNotContain(Drawn("texture"), d => d.Text == "RubyMasterUnlocked");
 		Game.Drag(240, 600, 240, 300);   // a long one glides to the list's end and stops there
 		Game.Wait(3);

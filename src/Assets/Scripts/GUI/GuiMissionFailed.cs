@@ -73,6 +73,7 @@ public class GuiMissionFailed : MonoBehaviour
         ButtonsPositionY = Board.height * 0.3f;
         StartCoroutine(dropDown());
         SocialConnect.getInstance().SubmitStats(manager.getLevel().getLevel(), 0, 0, false, Mathf.FloorToInt(manager.getLevel().getTimeLimit()), manager.getLevel().getMoves());
+        Achievements.getInstance().OnLevelFailed(manager.getLevel().getLevel());
     }
 
     void Update()
