@@ -1,6 +1,7 @@
 // Jobs 48-56: achievements, the ruby timer and save on quit, stats, the Facebook score, ads, and the
 // animations and header that run beside play.
 using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using AssemblyCSharp;
@@ -56,7 +57,7 @@ public class BackgroundTests : Play
 	[Fact]
 	public void SpecialsGhostsAndIceMoveTheirCountsAndACompletedLevelSavesThem()
 	{
-		Start();
+		Start(3);
 		Go(164);
 		for (int i = 0; i < 30 && (Count("LevelJuiceCreatedCount") == 0 || Count("LevelGhostBustCount") == 0 || Count("LevelAngryIceCrashCount") == 0); i++)
 		{
@@ -74,12 +75,37 @@ public class BackgroundTests : Play
 		Assert.Equal(ghosts, PlayerPrefs.GetFloat("Ach-GhostBuster"));
 		Assert.Equal(Count("LevelAngryIceCrashCount"), PlayerPrefs.GetFloat("Ach-IceSmasher"));
 		Assert.Equal(ghosts * 100f / 200f, Achievements.getInstance().GetAchivementStatus("GhostBuster"));
+
+		// Both goals reached: unlocked, and still unlocked after a restart.
+		SetCount("LevelGhostBustCount", 200);
+		SetCount("LevelAngryIceCrashCount", 500);
+		Go(12);
+		Complete();
+		Run("quit");
+		Start(3);
+		Assert.Equal(100f, Achievements.getInstance().GetAchivementStatus("GhostBuster"));
+		Assert.Equal(100f, Achievements.getInstance().GetAchivementStatus("IceSmasher"));
+	}
+
+	// Runs ten seconds of frames; says whether the slide-in banner showed that title meanwhile.
+	static bool Banner(string title)
+	{
+		bool shown = false;
+		for (int f = 0; f < 300; f++) { Game.Frames(1); shown |= Shows(title); }
+		return shown;
 	}
 
 	[Fact]
 	public void AGoalReachedIsSavedAnnouncedAndListedUnlockedAfterARestart()
 	{
-		Start();
+		// A level opened on its own, before any menu made the achievements: they are made on first use.
+		OpenLevel(1);
+		Board.setMoves(1);
+		PlayHint(0);
+		Assert.True(Banner("Master of Disaster"), "no banner from achievements made on first use");
+		File.Delete(Prefs);
+
+		Start(3);
 		Go(164);
 		SetCount("LevelJuiceCreatedCount", 99);
 		bool banner = false;
@@ -98,9 +124,7 @@ public class BackgroundTests : Play
 		Go(1);
 		Board.setMoves(1);
 		PlayHint(0);
-		banner = false;
-		for (int f = 0; f < 300; f++) { Game.Frames(1); banner |= Shows("Master of Disaster"); }
-		Assert.True(banner && Drawn("texture").Any(d => d.Text == "OutOfMovesTexture"), "failing level 1 not announced");
+		Assert.True(Banner("Master of Disaster") && Drawn("texture").Any(d => d.Text == "OutOfMovesTexture"), "failing level 1 not announced");
 		Assert.Equal(100f, PlayerPrefs.GetFloat("Ach-MasterOfDisaster"));
 
 		Start();

@@ -47,7 +47,7 @@ public class BoardTests : Play
 	[Fact]
 	public void GlassCracksTwelveElevenTenGoneAndChainedGlassHoldsItsFruit()
 	{
-		OpenLevel(2);
+		OpenLevel(2, 3);
 		Assert.Equal(12, Map(3, 4));
 		Assert.True(Board.IsCellLocked(3, 4));
 		foreach (int code in new[] { 11, 10, 1 })
@@ -177,6 +177,11 @@ public class BoardTests : Play
 		Game.Wait(12);
 		Assert.NotEqual((4, 5), (runner.column, runner.row));
 		Assert.Equal(53, Map(4, 5));
+		Assert.Equal((3, 5), (runner.column, runner.row));
+		Board.setLevelMapItemAtLocation(2, 5, 12);   // chained: of its new neighbours only the one below stays open
+		Board.setLevelMapItemAtLocation(3, 6, 12);
+		Game.Wait(5);
+		Assert.Equal((3, 4), (runner.column, runner.row));
 		Tarantula nest = Item<Tarantula>(3, 0);
 		int health = nest.health;
 		Fire(2, 1, 2);
@@ -231,7 +236,7 @@ public class BoardTests : Play
 	[Fact]
 	public void ClamTakesOnlyBlastsAndSeaShellTakesMatches()
 	{
-		OpenLevel(402);
+		OpenLevel(402, 3);
 		SeaShell shell = Item<SeaShell>(2, 0);
 		Line(0, 1, 1, 1, 2, 2, 2, 1);
 		Assert.Equal(63, Map(0, 0));
@@ -275,6 +280,10 @@ public class BoardTests : Play
 		OpenLevel(403);
 		Restart(typeof(Coral), "LastSpreadTime");
 		StarFish star = Item<StarFish>(3, 0);
+		foreach (Fruit f in Board.GetAllFruits()) f.powerUp = 1;   // no plain fruit to jump onto: it stays, no coral
+		Game.Wait(20);
+		Assert.Equal(66, Map(3, 0));
+		foreach (Fruit f in Board.GetAllFruits()) f.powerUp = 0;
 		Assert.True(WaitFor(() => star.column != 3 || star.row != 0, 60));
 		Game.Wait(2);
 		int c = star.column, r = star.row;

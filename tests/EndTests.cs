@@ -217,6 +217,11 @@ public class EndTests : Play
 		Assert.Equal(72, GameObject.FindGameObjectsWithTag("ruby").Length);
 		Assert.Equal(rubies + 3, LevelFactory.RubyCount);
 		Assert.Equal(rubies + 3, PlayerPrefs.GetInt("ruby"));
+
+		// No move left: the reshuffle's spawn returns no leftover again.
+		for (int c = 0; c < 8; c++) for (int r = 0; r < 9; r++) At(c, r).tag = Manager.fruits[(c + 2 * r) % 5].tag;
+		Game.Wait(10);
+		Assert.Equal(rubies + 3, LevelFactory.RubyCount);
 	}
 
 	[Fact]

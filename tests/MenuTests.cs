@@ -272,6 +272,11 @@ public class MenuTests : Play
 		Assert.True(Shows("GhostTownBackground") && Shows("HeaderTextures1"));
 		Assert.Equal("161", Drawn("label")[0].Text);
 		Assert.Equal("Level3Star", Drawn("texture").First(d => d.Text.StartsWith("Level")).Text);
+		TapOn("Next");
+		Game.Wait(0.1f);
+		Assert.False(Shows("Next"), "Next offered while the page slides");
+		Game.Wait(1);
+		Assert.Equal(20, Drawn("texture").Count(d => d.Text == "Locked"));   // 181-200
 
 		Game.Key("Escape");
 		Game.Wait(1.5f);

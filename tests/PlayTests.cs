@@ -320,7 +320,7 @@ public class PlayTests : Play
 	[Fact]
 	public void TimeUpFailsAndTimeBonusAddsFiveSeconds()
 	{
-		OpenLevel(10);
+		OpenLevel(10, 3);
 		Fruit bonus = null;
 		for (int i = 0; i < 20 && bonus == null; i++)
 		{

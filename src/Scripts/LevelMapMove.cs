@@ -58,7 +58,7 @@ public class LevelMapMove : MonoBehaviour {
 				
 		} 
 
-		if (Input.touchCount == 0 && LastMove.x != 0 && LastMove.z != 0) {
+		if (Input.touchCount == 0 && (LastMove.x != 0 || LastMove.z != 0)) {
 
 			float deltaX = -(LastMove.x / AfterDragMoveSteps) * MoveSpeed * Time.deltaTime * 0.01f * Mathf.Abs(Camera.main.transform.position.y);
 			float deltaZ = -(LastMove.z / AfterDragMoveSteps) * MoveSpeed * Time.deltaTime * 0.01f * Mathf.Abs(Camera.main.transform.position.y);

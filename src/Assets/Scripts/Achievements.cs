@@ -365,6 +365,7 @@ public class Achievements : MonoBehaviour
             if (GetAchivementStatus("GhostBuster") < 100)
             {
                 OnGotAchievement("GhostBuster");
+                PlayerPrefs.SetFloat("Ach-GhostBuster", LevelGhostBustCount);
             }
         }
         else
@@ -378,6 +379,7 @@ public class Achievements : MonoBehaviour
             if (GetAchivementStatus("IceSmasher") < 100)
             {
                 OnGotAchievement("IceSmasher");
+                PlayerPrefs.SetFloat("Ach-IceSmasher", LevelAngryIceCrashCount);
             }
         }
         else
@@ -521,7 +523,7 @@ public class Achievements : MonoBehaviour
     public static Achievements getInstance()
     {
         if (instance == null)
-            instance = new Achievements();
+            instance = new GameObject("Achievements").AddComponent<Achievements>();
 
         return instance;
     }

@@ -941,10 +941,10 @@ public class GameManager : MonoBehaviour {
 							List<string> ignoreTags = new List<string>();
 							
 							Fruit left1Fruit = level.getFruitAtLocation(column -1, row);
-							Fruit left2Fruit = level.getFruitAtLocation(column -1, row);
+							Fruit left2Fruit = level.getFruitAtLocation(column -2, row);
 									
 							Fruit up1Fruit = level.getFruitAtLocation(column, row -1);
-							Fruit up2Fruit = level.getFruitAtLocation(column, row -1);
+							Fruit up2Fruit = level.getFruitAtLocation(column, row -2);
 							
 							if(left1Fruit && left2Fruit && left1Fruit.tag == left2Fruit.tag)
 							{
@@ -1349,6 +1349,7 @@ public class GameManager : MonoBehaviour {
 		}
 
 		LevelFactory.RubyCount+=BoostCount;
+		BoostCount = 0;
 		
 		LevelFactory.SaveData();
 

@@ -129,6 +129,11 @@ public class GamePlayHeader : MonoBehaviour {
 	public void Hide() {
 		this.renderer.enabled = false;
 		this.ScoreText.renderer.enabled = false;
+		this.RubyText.renderer.enabled = false;
+		this.MovesIcon.renderer.enabled = false;
+		this.MovesText.renderer.enabled = false;
+		this.ClockIcon.renderer.enabled = false;
+		this.TimerText.renderer.enabled = false;
 	}
 	
 	public void SetScore(int newScore) {

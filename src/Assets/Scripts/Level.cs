@@ -311,7 +311,7 @@ namespace AssemblyCSharp
 			return LevelMap [column, row];
 		}
 		public bool IsCellLocked(int column, int row){
-			if (column < 0 || column > GetColumns () - 1 || row < 0 || row > GetColumns ()) {
+			if (column < 0 || column > GetColumns () - 1 || row < 0 || row > GetRows () - 1) {
 				return true;
 			}
 			if (getGhostAtLocation (column, row) != null) {
@@ -325,7 +325,7 @@ namespace AssemblyCSharp
 			return false;
 		}
 		public bool IsCellEmpty(int column, int row){
-			if (column < 0 || column > GetColumns () - 1 || row < 0 || row > GetColumns ()) {
+			if (column < 0 || column > GetColumns () - 1 || row < 0 || row > GetRows () - 1) {
 				return false;
 			}
 			if (getLevelMapItemAtLocation (column, row) > 0 && getLevelMapItemAtLocation (column, row) < 20 ||
@@ -338,7 +338,7 @@ namespace AssemblyCSharp
 		}
 
 		public bool isCellBlocked(int column, int row){
-			if (column < 0 || column > GetColumns () - 1 || row < 0 || row > GetColumns ()) {
+			if (column < 0 || column > GetColumns () - 1 || row < 0 || row > GetRows () - 1) {
 				return false;
 			}
 			if(getFruitAtLocation(column, row)!=null) 

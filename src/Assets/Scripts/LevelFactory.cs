@@ -330,9 +330,9 @@ public partial class LevelFactory
 
 	public static string FormatTime(float timeSeconds)
 	{
-		int mins = Mathf.FloorToInt(timeSeconds / 60);
+		int mins = Mathf.RoundToInt(timeSeconds) / 60;
 
-		int secs = Mathf.RoundToInt(timeSeconds % 60);
+		int secs = Mathf.RoundToInt(timeSeconds) % 60;
 
 		string r = string.Empty;
 

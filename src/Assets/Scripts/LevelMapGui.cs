@@ -94,6 +94,10 @@ public class LevelMapGui : MonoBehaviour {
 	}
 	
 	void Update () {		
+		if(slideDirection != 0) {
+			xPosition += flipSpeed * Time.deltaTime * slideDirection;
+		}
+		
 		frameCounter += direction * Screen.height;
 		if(frameCounter > Screen.height/50) {
 			direction = -direction;
@@ -211,7 +215,7 @@ public class LevelMapGui : MonoBehaviour {
 		
 		float elemetSpace = screenHeight * 0.06f;
 		
-		if((totalPages > pageNumber && xPosition == 0) || (LevelFactory.CurrentChapter == 2 && totalPages > pageNumber || LevelFactory.CurrentChapter == 3 && totalPages >= pageNumber)) {
+		if((totalPages > pageNumber || (LevelFactory.CurrentChapter == 2 && totalPages > pageNumber || LevelFactory.CurrentChapter == 3 && totalPages >= pageNumber)) && xPosition == 0) {
 			
 			Rect NextButton = new Rect(screenWidth * 0.75f - frameCounter, Screen.height - Screen.height * 0.18f, screenWidth * 0.2f, elemetSpace);
 		
@@ -231,10 +235,6 @@ public class LevelMapGui : MonoBehaviour {
 				PlaySound(PopSound);
 				StartCoroutine(PrevioustPage());
 			}
-		}
-		
-		if(slideDirection != 0) {
-			xPosition += flipSpeed * Time.deltaTime * slideDirection;
 		}
 		
 		if(LockedPage) {

@@ -68,7 +68,7 @@ public class StarFish : MonoBehaviour {
         if(manager.GameStatus != GameManager.GameStatusList.Ready || !manager.allowMove) return;
         Fruit RandomFruit = manager.getLevel().getRandomFruit(true, true);
 
-        if(Random.Range(0, 2) == 1 && !IsMoving){
+        if(RandomFruit != null && Random.Range(0, 2) == 1 && !IsMoving){
             Jump(RandomFruit);
         }
     }

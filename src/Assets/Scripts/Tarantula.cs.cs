@@ -72,7 +72,7 @@ public class Tarantula : MonoBehaviour
 			{
 				continue;
 			}
-			if ((float)lastPosY != list[j].x && (float)lastPosX != list[j].y)
+			if ((float)lastPosX != list[j].x || (float)lastPosY != list[j].y)
 			{
 				if (!fruitAtLocation.isLocked() && !fruitAtLocation.isDestroyed())
 				{

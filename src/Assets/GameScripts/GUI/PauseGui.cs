@@ -44,7 +44,7 @@ public class GuiPause : MonoBehaviour
 			GUI.DrawTexture (new Rect (0, 0, width , height) , Background, ScaleMode.StretchToFill , true);
 		
 		// resume button
-		if ( GUI.Button (new Rect (width * 0.28f , height * 0.1f, width * 0.45f, height * 0.14f), string.Empty, style ) && GameObject.FindGameObjectsWithTag("Settings").Length == 0 )
+		if ( GUI.Button (new Rect (width * 0.28f , height * 0.1f, width * 0.45f, height * 0.14f), string.Empty, style ) && GameObject.FindGameObjectsWithTag("Settings").Length == 0 && !IsExisting )
 		{
 			// play sound
 			manager.PlaySound(ClickSound, 1.0f);
@@ -56,7 +56,7 @@ public class GuiPause : MonoBehaviour
 			Destroy(gameObject);
 		}
 		// retry button
-		if ( GUI.Button (new Rect (width * 0.28f , height * 0.29f, width * 0.45f, height * 0.14f), string.Empty, style ) && GameObject.FindGameObjectsWithTag("Settings").Length == 0 )
+		if ( GUI.Button (new Rect (width * 0.28f , height * 0.29f, width * 0.45f, height * 0.14f), string.Empty, style ) && GameObject.FindGameObjectsWithTag("Settings").Length == 0 && !IsExisting )
 		{
 			// submit score
 			SocialConnect.getInstance().SubmitStats( manager.getLevel().getLevel() , 0, 0, false , Mathf.FloorToInt(manager.getLevel().getTimeLimit()) , manager.getLevel().getMoves() );

@@ -92,7 +92,7 @@ public class AngryWall : MonoBehaviour{
 					index = 33;
 				}
 			}else {
-				if(Mathf.FloorToInt(index) ==45 ){
+				if(Mathf.FloorToInt(index) ==45 && Mathf.FloorToInt(index - Time.smoothDeltaTime * framesPerSecond) < 45){
 					manager.OnWallHeal();
 				}
 			}

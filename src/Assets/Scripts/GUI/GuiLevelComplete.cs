@@ -68,8 +68,9 @@ public class GuiLevelComplete : MonoBehaviour
     {
         if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.WP8Player)
         {
-            if (Input.GetKeyDown(KeyCode.Escape))
+            if (Input.GetKeyDown(KeyCode.Escape) && !continueClicked)
             {
+                continueClicked = true;
                 StartCoroutine(LoadLevelMap());
             }
         }

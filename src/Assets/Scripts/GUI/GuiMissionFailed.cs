@@ -121,7 +121,7 @@ public class GuiMissionFailed : MonoBehaviour
                 }
             }
 
-            GUI.DrawTexture(BoardRect, Board, ScaleMode.StretchToFill, true, Board.width/Board.height);
+            GUI.DrawTexture(BoardRect, Board, ScaleMode.StretchToFill, true, (float)Board.width/Board.height);
         }
 
         GUIStyle noStyle = new GUIStyle();

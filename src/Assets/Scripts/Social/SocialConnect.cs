@@ -327,7 +327,7 @@ public class SocialConnect : MonoBehaviour {
 	}
 	public static SocialConnect getInstance(){
 		if(instance == null){
-			instance = new SocialConnect();
+			instance = new GameObject("SocialConnect").AddComponent<SocialConnect>();
 		}
 		return instance;
 	}
