@@ -126,7 +126,7 @@ public class Ghost : MonoBehaviour {
 			if(yPosition < this.row) {
 				yPosition += moveAmount;
 				if(yPosition > this.row) {
-					yPosition = (float)this.row;
+					yPosition = this.row;
 				}
 				hasChanged = true;
 			}
@@ -134,7 +134,7 @@ public class Ghost : MonoBehaviour {
 			if(xPosition > this.column) {
 				xPosition -= moveAmount;
 				if(xPosition < this.column) {
-					xPosition = (float)this.column;
+					xPosition = this.column;
 				}
 				hasChanged = true;
 			}
@@ -142,7 +142,7 @@ public class Ghost : MonoBehaviour {
 			if(xPosition < this.column) {
 				xPosition += moveAmount;
 				if(xPosition > this.column) {
-					xPosition = (float)this.column;
+					xPosition = this.column;
 				}
 				hasChanged = true;
 			}

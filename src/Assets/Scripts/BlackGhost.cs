@@ -66,12 +66,12 @@ public class BlackGhost : MonoBehaviour {
 			var fruit = this.manager.getLevel().getFruitAtLocation(this.lastPosX, this.lastPosY);
 			if(Random.Range(0, 6) == 1 && fruit) {
 				if(this.DropGhost == true) {
-					var ghost = (GameObject)Instantiate(this.GhostPrefab, new Vector3((float)this.lastPosX, (float)this.lastPosY, 0.6f), Quaternion.identity);
+					var ghost = (GameObject)Instantiate(this.GhostPrefab, new Vector3(this.lastPosX, this.lastPosY, 0.6f), Quaternion.identity);
 					Ghost g = ghost.GetComponent<Ghost>();
 					g.column = this.lastPosX;
 					g.row = this.lastPosY;
 				} else {
-					var p = (GameObject)Instantiate(this.PumpkinPrefab, new Vector3((float)this.lastPosX, (float)this.lastPosY, 1f), Quaternion.identity);
+					var p = (GameObject)Instantiate(this.PumpkinPrefab, new Vector3(this.lastPosX, this.lastPosY, 1f), Quaternion.identity);
 					Pumpkin pmk = p.GetComponent<Pumpkin>();
 					pmk.column = this.lastPosX;
 					pmk.row = this.lastPosY;
@@ -109,24 +109,24 @@ public class BlackGhost : MonoBehaviour {
 			if(transform.position.x < this.column) {
 				newPosition.x += (moveSpeed * Time.deltaTime * xMoveSize);
 				if(newPosition.x > this.column) {
-					newPosition.x = (float)this.column;
+					newPosition.x = this.column;
 				}
 			} else if(transform.position.x > this.column) {
 				newPosition.x -= (moveSpeed * Time.deltaTime * xMoveSize);
 				if(newPosition.x < this.column) {
-					newPosition.x = (float)this.column;
+					newPosition.x = this.column;
 				}
 			}
 			
 			if(transform.position.y < this.row) {
 				newPosition.y += (moveSpeed * Time.deltaTime * yMoveSize);
 				if(newPosition.y > this.row) {
-					newPosition.y = (float)this.row;
+					newPosition.y = this.row;
 				}
 			} else if(transform.position.y > this.row) {
 				newPosition.y -= (moveSpeed * Time.deltaTime * yMoveSize);
 				if(newPosition.y < this.row) {
-					newPosition.y = (float)this.row;
+					newPosition.y = this.row;
 				}
 			}
 			

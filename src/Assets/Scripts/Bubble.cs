@@ -12,15 +12,15 @@ public class Bubble : MonoBehaviour
 	public void init()
 	{
 		GetComponent<Renderer>().material = mats[Random.Range(0, mats.Length)];
-		base.transform.position = new Vector3((float)Random.Range(0, 20) / 2f, -4f, 1.5f);
+		transform.position = new Vector3(Random.Range(0, 20) / 2f, -4f, 1.5f);
 		float scale = Random.Range(0.2f, 0.6f);
-		base.transform.localScale = new Vector3(scale, scale, 1f);
+		transform.localScale = new Vector3(scale, scale, 1f);
 	}
 
 	private void Update()
 	{
-		base.transform.position = new Vector3(base.transform.position.x, base.transform.position.y + Time.deltaTime, base.transform.position.z);
-		if (base.transform.position.y > 15f)
+		transform.position = new Vector3(transform.position.x, transform.position.y + Time.deltaTime, transform.position.z);
+		if (transform.position.y > 15f)
 		{
 			BackgroundAnimations.getInstance().CacheBubble(this);
 		}

@@ -7,18 +7,18 @@ public class MenuFruit : MonoBehaviour
 
 	private void Start()
 	{
-		float scale = (float)Random.Range(1, 6) / 3f;
-		base.transform.localScale = new Vector3(scale, scale, 1f);
+		float scale = Random.Range(1, 6) / 3f;
+		transform.localScale = new Vector3(scale, scale, 1f);
 		MoveSpeed += scale;
-		base.renderer.material = FruitMaterials[Random.Range(0, FruitMaterials.Length)];
+		renderer.material = FruitMaterials[Random.Range(0, FruitMaterials.Length)];
 	}
 
 	private void Update()
 	{
-		base.transform.position = new Vector3(base.transform.position.x, base.transform.position.y - Time.smoothDeltaTime * MoveSpeed, base.transform.position.z);
-		if (base.transform.position.y < -20f)
+		transform.position = new Vector3(transform.position.x, transform.position.y - Time.smoothDeltaTime * MoveSpeed, transform.position.z);
+		if (transform.position.y < -20f)
 		{
-			Object.Destroy(base.gameObject);
+			Destroy(gameObject);
 		}
 	}
 }

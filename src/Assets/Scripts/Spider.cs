@@ -43,7 +43,7 @@ public class Spider : MonoBehaviour
 
 	public void Jump(Fruit randomFruit)
 	{
-		if ((bool)randomFruit)
+		if (randomFruit)
 		{
 			manager.PlaySound(WebSound, 0.8f);
 			isMoving = true;
@@ -51,13 +51,13 @@ public class Spider : MonoBehaviour
 			int oldRow = row;
 			column = randomFruit.column;
 			row = randomFruit.row;
-			xMoveSize = Mathf.Abs(transform.position.x - (float)column) / 50f;
-			yMoveSize = Mathf.Abs(transform.position.y - (float)row) / 50f;
+			xMoveSize = Mathf.Abs(transform.position.x - column) / 50f;
+			yMoveSize = Mathf.Abs(transform.position.y - row) / 50f;
 			distance = Mathf.Abs(Vector3.Distance(transform.position, new Vector3(column, row, 0.64f)));
 			manager.getLevel().setLevelMapItemAtLocation(column, row, 55);
 			manager.getLevel().setLevelMapItemAtLocation(oldColumn, oldRow, 1);
 			manager.getLevel().setGameObjectLocation(oldColumn, oldRow, null);
-			manager.getLevel().setGameObjectLocation(column, row, base.gameObject);
+			manager.getLevel().setGameObjectLocation(column, row, gameObject);
 			StartCoroutine(MoveToPosition(randomFruit));
 		}
 	}
@@ -74,7 +74,7 @@ public class Spider : MonoBehaviour
 		{
 			jump = true;
 		}
-		if ((bool)randomFruit)
+		if (randomFruit)
 		{
 			if (jump)
 			{
@@ -96,37 +96,37 @@ public class Spider : MonoBehaviour
 
 	private IEnumerator MoveToPosition(Fruit fruit)
 	{
-		while (transform.position.x != (float)column || transform.position.y != (float)row)
+		while (transform.position.x != column || transform.position.y != row)
 		{
 			Vector3 newPosition = new Vector3(transform.position.x, transform.position.y, 0.64f);
-			if (transform.position.x < (float)column)
+			if (transform.position.x < column)
 			{
 				newPosition.x += moveSpeed * Time.deltaTime * xMoveSize;
-				if (newPosition.x > (float)column)
+				if (newPosition.x > column)
 				{
 					newPosition.x = column;
 				}
 			}
-			else if (transform.position.x > (float)column)
+			else if (transform.position.x > column)
 			{
 				newPosition.x -= moveSpeed * Time.deltaTime * xMoveSize;
-				if (newPosition.x < (float)column)
+				if (newPosition.x < column)
 				{
 					newPosition.x = column;
 				}
 			}
-			if (transform.position.y < (float)row)
+			if (transform.position.y < row)
 			{
 				newPosition.y += moveSpeed * Time.deltaTime * yMoveSize;
-				if (newPosition.y > (float)row)
+				if (newPosition.y > row)
 				{
 					newPosition.y = row;
 				}
 			}
-			else if (transform.position.y > (float)row)
+			else if (transform.position.y > row)
 			{
 				newPosition.y -= moveSpeed * Time.deltaTime * yMoveSize;
-				if (newPosition.y < (float)row)
+				if (newPosition.y < row)
 				{
 					newPosition.y = row;
 				}
@@ -136,7 +136,7 @@ public class Spider : MonoBehaviour
 			Vector3 localScale = transform.localScale;
 			localScale.x = (localScale.y = distance / 2f - Mathf.Abs(distance / 2f - newDistance) + 1f);
 			transform.localScale = localScale;
-			if ((bool)fruit && (bool)fruit.gameObject && fruit.gameObject.activeSelf)
+			if (fruit && fruit.gameObject && fruit.gameObject.activeSelf)
 			{
 				fruit.HitFruit(fruit, 0);
 			}
@@ -155,11 +155,11 @@ public class Spider : MonoBehaviour
 			index = 0f;
 		}
 		Vector2 vector = new Vector2(1f / uvAnimationTileX, 1f / uvAnimationTileY);
-		float frameX = (float)Mathf.FloorToInt((float)Mathf.FloorToInt(index) % uvAnimationTileX);
-		float frameY = (float)Mathf.FloorToInt((float)Mathf.FloorToInt(index) / uvAnimationTileX);
+		float frameX = Mathf.FloorToInt(Mathf.FloorToInt(index) % uvAnimationTileX);
+		float frameY = Mathf.FloorToInt(Mathf.FloorToInt(index) / uvAnimationTileX);
 		Vector2 value = new Vector2(frameX * vector.x, 1f - vector.y - frameY * vector.y);
-		base.renderer.material.SetTextureOffset("_MainTex", value);
-		base.renderer.material.SetTextureScale("_MainTex", vector);
+		renderer.material.SetTextureOffset("_MainTex", value);
+		renderer.material.SetTextureScale("_MainTex", vector);
 	}
 
 	public void OnHit()
@@ -167,7 +167,7 @@ public class Spider : MonoBehaviour
 		if (!isMoving)
 		{
 			manager.PlaySound(SpiderKillSound, 0.8f);
-			if ((bool)NestObject)
+			if (NestObject)
 			{
 				Instantiate(NestDestroyEffect, transform.position, Quaternion.identity);
 				Destroy(NestObject);
@@ -176,7 +176,7 @@ public class Spider : MonoBehaviour
 			{
 				Instantiate(DestroyEffect, transform.position, Quaternion.identity);
 				manager.getLevel().setLevelMapItemAtLocation(column, row, 1);
-				Destroy(base.gameObject);
+				Destroy(gameObject);
 			}
 		}
 	}

@@ -37,9 +37,9 @@ public class Tarantula : MonoBehaviour
 		MakeSpiderDelay = 5 - manager.getLevel().getDifficulty() + 7;
 		if (Running)
 		{
-			base.transform.eulerAngles = new Vector3(0f, 0f, 180f);
+			transform.eulerAngles = new Vector3(0f, 0f, 180f);
 			InvokeRepeating("RunAround", MakeSpiderDelay, MakeSpiderDelay);
-			manager.getLevel().setGhostLocation(column, row, base.gameObject);
+			manager.getLevel().setGhostLocation(column, row, gameObject);
 		}
 		else
 		{
@@ -72,7 +72,7 @@ public class Tarantula : MonoBehaviour
 			{
 				continue;
 			}
-			if ((float)lastPosX != list[j].x || (float)lastPosY != list[j].y)
+			if (lastPosX != list[j].x || lastPosY != list[j].y)
 			{
 				if (!fruitAtLocation.isLocked() && !fruitAtLocation.isDestroyed())
 				{
@@ -84,22 +84,22 @@ public class Tarantula : MonoBehaviour
 						lastPosY = row;
 						column = Mathf.FloorToInt(list[j].x);
 						row = Mathf.FloorToInt(list[j].y);
-						manager.getLevel().setGhostLocation(column, row, base.gameObject);
+						manager.getLevel().setGhostLocation(column, row, gameObject);
 						if (column < lastPosX)
 						{
-							base.transform.eulerAngles = new Vector3(0f, 0f, -90f);
+							transform.eulerAngles = new Vector3(0f, 0f, -90f);
 						}
 						else if (column > lastPosX)
 						{
-							base.transform.eulerAngles = new Vector3(0f, 0f, 90f);
+							transform.eulerAngles = new Vector3(0f, 0f, 90f);
 						}
 						else if (row > lastPosY)
 						{
-							base.transform.eulerAngles = new Vector3(0f, 0f, 180f);
+							transform.eulerAngles = new Vector3(0f, 0f, 180f);
 						}
 						else if (row < lastPosY)
 						{
-							base.transform.eulerAngles = new Vector3(0f, 0f, 0f);
+							transform.eulerAngles = new Vector3(0f, 0f, 0f);
 						}
 						StartCoroutine(MoveToPosition());
 						break;
@@ -125,37 +125,37 @@ public class Tarantula : MonoBehaviour
 			float y = transform.position.y;
 			float moveAmount = moveSpeed * Time.smoothDeltaTime;
 			hasChanged = false;
-			if (y > (float)row)
+			if (y > row)
 			{
 				y -= moveAmount;
-				if (y < (float)row)
+				if (y < row)
 				{
 					y = row;
 				}
 				hasChanged = true;
 			}
-			if (y < (float)row)
+			if (y < row)
 			{
 				y += moveAmount;
-				if (y > (float)row)
+				if (y > row)
 				{
 					y = row;
 				}
 				hasChanged = true;
 			}
-			if (x > (float)column)
+			if (x > column)
 			{
 				x -= moveAmount;
-				if (x < (float)column)
+				if (x < column)
 				{
 					x = column;
 				}
 				hasChanged = true;
 			}
-			if (x < (float)column)
+			if (x < column)
 			{
 				x += moveAmount;
-				if (x > (float)column)
+				if (x > column)
 				{
 					x = column;
 				}
@@ -209,16 +209,16 @@ public class Tarantula : MonoBehaviour
 		{
 			moveOffset = 10;
 		}
-		if (index > (float)(10 + moveOffset + healthOffset))
+		if (index > 10 + moveOffset + healthOffset)
 		{
 			index = moveOffset + healthOffset;
 		}
 		Vector2 vector = new Vector2(1f / uvAnimationTileX, 1f / uvAnimationTileY);
-		float frameX = (float)Mathf.FloorToInt((float)Mathf.FloorToInt(index) % uvAnimationTileX);
-		float frameY = (float)Mathf.FloorToInt((float)Mathf.FloorToInt(index) / uvAnimationTileX);
+		float frameX = Mathf.FloorToInt(Mathf.FloorToInt(index) % uvAnimationTileX);
+		float frameY = Mathf.FloorToInt(Mathf.FloorToInt(index) / uvAnimationTileX);
 		Vector2 value = new Vector2(frameX * vector.x, 1f - vector.y - frameY * vector.y);
-		base.renderer.material.SetTextureOffset("_MainTex", value);
-		base.renderer.material.SetTextureScale("_MainTex", vector);
+		renderer.material.SetTextureOffset("_MainTex", value);
+		renderer.material.SetTextureScale("_MainTex", vector);
 	}
 
 	public void OnHit()
@@ -233,7 +233,7 @@ public class Tarantula : MonoBehaviour
 		{
 			Instantiate(DestroyEffect, transform.position, Quaternion.identity);
 			manager.getLevel().setLevelMapItemAtLocation(column, row, 1);
-			Destroy(base.gameObject);
+			Destroy(gameObject);
 		}
 	}
 }

@@ -21,45 +21,45 @@ public class Web : MonoBehaviour
 	private void Start()
 	{
 		isMoving = true;
-		xMoveSize = Mathf.Abs(transform.position.x - (float)column) / 50f;
-		yMoveSize = Mathf.Abs(transform.position.y - (float)row) / 50f;
+		xMoveSize = Mathf.Abs(transform.position.x - column) / 50f;
+		yMoveSize = Mathf.Abs(transform.position.y - row) / 50f;
 		distance = Mathf.Abs(Vector3.Distance(transform.position, new Vector3(column, row, 0.64f)));
 		StartCoroutine(MoveToPosition());
 	}
 
 	private IEnumerator MoveToPosition()
 	{
-		while (transform.position.x != (float)column || transform.position.y != (float)row)
+		while (transform.position.x != column || transform.position.y != row)
 		{
 			Vector3 newPosition = new Vector3(transform.position.x, transform.position.y, 0.64f);
-			if (transform.position.x < (float)column)
+			if (transform.position.x < column)
 			{
 				newPosition.x += moveSpeed * Time.deltaTime * xMoveSize;
-				if (newPosition.x > (float)column)
+				if (newPosition.x > column)
 				{
 					newPosition.x = column;
 				}
 			}
-			else if (transform.position.x > (float)column)
+			else if (transform.position.x > column)
 			{
 				newPosition.x -= moveSpeed * Time.deltaTime * xMoveSize;
-				if (newPosition.x < (float)column)
+				if (newPosition.x < column)
 				{
 					newPosition.x = column;
 				}
 			}
-			if (transform.position.y < (float)row)
+			if (transform.position.y < row)
 			{
 				newPosition.y += moveSpeed * Time.deltaTime * yMoveSize;
-				if (newPosition.y > (float)row)
+				if (newPosition.y > row)
 				{
 					newPosition.y = row;
 				}
 			}
-			else if (transform.position.y > (float)row)
+			else if (transform.position.y > row)
 			{
 				newPosition.y -= moveSpeed * Time.deltaTime * yMoveSize;
-				if (newPosition.y < (float)row)
+				if (newPosition.y < row)
 				{
 					newPosition.y = row;
 				}
@@ -85,7 +85,7 @@ public class Web : MonoBehaviour
 		{
 			Instantiate(DestroyEffect, transform.position, Quaternion.identity);
 			manager.getLevel().setLevelMapItemAtLocation(column, row, 1);
-			Destroy(base.gameObject);
+			Destroy(gameObject);
 		}
 	}
 }

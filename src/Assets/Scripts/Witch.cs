@@ -31,7 +31,7 @@ public class Witch : MonoBehaviour
 	{
 		StartCoroutine(FloatWitch());
 		InvokeRepeating("Fly", Random.Range(8, 14), 10 - manager.getLevel().getDifficulty());
-		manager.getLevel().setGhostLocation(column, row, base.gameObject);
+		manager.getLevel().setGhostLocation(column, row, gameObject);
 	}
 
 	private void Fly()
@@ -50,7 +50,7 @@ public class Witch : MonoBehaviour
 		lastPosY = row;
 		column = randomFruit.column;
 		row = randomFruit.row;
-		manager.getLevel().setGhostLocation(column, row, base.gameObject);
+		manager.getLevel().setGhostLocation(column, row, gameObject);
 		int action = Random.Range(1, 4);
 		if (IsAngry)
 		{
@@ -60,7 +60,7 @@ public class Witch : MonoBehaviour
 		if (action <= 3)
 		{
 			manager.addBrick(lastPosX, lastPosY, action);
-			if ((bool)fruitAtLocation)
+			if (fruitAtLocation)
 			{
 				PoolManager.getInstance().cacheFruit(fruitAtLocation);
 				manager.getLevel().setFruitLocation(lastPosX, lastPosY, null);
@@ -69,61 +69,61 @@ public class Witch : MonoBehaviour
 		}
 		else if (action == 4)
 		{
-			if ((bool)fruitAtLocation && fruitAtLocation.gameObject.activeSelf)
+			if (fruitAtLocation && fruitAtLocation.gameObject.activeSelf)
 			{
 				fruitAtLocation.Freeze(false);
 			}
 		}
-		else if (action == 5 && (bool)fruitAtLocation && fruitAtLocation.gameObject.activeSelf)
+		else if (action == 5 && fruitAtLocation && fruitAtLocation.gameObject.activeSelf)
 		{
 			fruitAtLocation.Freeze(true);
 		}
 		if (column > lastPosX)
 		{
-			base.renderer.material = RightSide;
+			renderer.material = RightSide;
 		}
 		else if (column < lastPosX)
 		{
-			base.renderer.material = LeftSide;
+			renderer.material = LeftSide;
 		}
 		StartCoroutine(MoveToPosition());
 	}
 
 	private IEnumerator MoveToPosition()
 	{
-		float xMoveSize = Mathf.Abs(transform.position.x - (float)column);
-		float yMoveSize = Mathf.Abs(transform.position.y - (float)row);
-		while (transform.position.x != (float)column || transform.position.y != (float)row)
+		float xMoveSize = Mathf.Abs(transform.position.x - column);
+		float yMoveSize = Mathf.Abs(transform.position.y - row);
+		while (transform.position.x != column || transform.position.y != row)
 		{
 			Vector3 newPosition = new Vector3(transform.position.x, transform.position.y, 0.5f);
-			if (transform.position.x < (float)column)
+			if (transform.position.x < column)
 			{
 				newPosition.x += moveSpeed * Time.deltaTime * xMoveSize;
-				if (newPosition.x > (float)column)
+				if (newPosition.x > column)
 				{
 					newPosition.x = column;
 				}
 			}
-			else if (transform.position.x > (float)column)
+			else if (transform.position.x > column)
 			{
 				newPosition.x -= moveSpeed * Time.deltaTime * xMoveSize;
-				if (newPosition.x < (float)column)
+				if (newPosition.x < column)
 				{
 					newPosition.x = column;
 				}
 			}
-			if (transform.position.y < (float)row)
+			if (transform.position.y < row)
 			{
 				newPosition.y += moveSpeed * Time.deltaTime * yMoveSize;
-				if (newPosition.y > (float)row)
+				if (newPosition.y > row)
 				{
 					newPosition.y = row;
 				}
 			}
-			else if (transform.position.y > (float)row)
+			else if (transform.position.y > row)
 			{
 				newPosition.y -= moveSpeed * Time.deltaTime * yMoveSize;
-				if (newPosition.y < (float)row)
+				if (newPosition.y < row)
 				{
 					newPosition.y = row;
 				}
@@ -169,7 +169,7 @@ public class Witch : MonoBehaviour
 			manager.PlaySound(WitchKillSound, 1f);
 			Instantiate(DestroyEffect, transform.position, Quaternion.identity);
 			manager.getLevel().setGhostLocation(column, row, null);
-			Destroy(base.gameObject);
+			Destroy(gameObject);
 		}
 	}
 
