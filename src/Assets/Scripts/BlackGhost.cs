@@ -52,14 +52,14 @@ public class BlackGhost : MonoBehaviour {
 		if(this.manager.GameStatus != GameManager.GameStatusList.Ready) { return; }
 		if(this.manager.allowMove == false) { return; }
 		
-		Fruit emoji = this.manager.getLevel().getRandomFruit(true, true);
-		if( emoji) {
+		Fruit randomFruit = this.manager.getLevel().getRandomFruit(true, true);
+		if( randomFruit) {
 			this.manager.getLevel().setGhostLocation(this.column, this.row, null);
 			
 			this.lastPosX = this.column;
 			this.lastPosY = this.row;
-			this.column = emoji.column;
-			this.row = emoji.row;
+			this.column = randomFruit.column;
+			this.row = randomFruit.row;
 			
 			this.manager.getLevel().setGhostLocation(this.column, this.row, this.gameObject);
 			

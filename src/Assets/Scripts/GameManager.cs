@@ -524,9 +524,9 @@ public class GameManager : MonoBehaviour {
 			return;
 		}
 
-		Rect footer = new Rect(0,0,Screen.width, GamePlayHeaderTexture.height * Screen.width / GamePlayHeaderTexture.width);
+		Rect header = new Rect(0,0,Screen.width, GamePlayHeaderTexture.height * Screen.width / GamePlayHeaderTexture.width);
 
-		GUI.DrawTexture(footer,GamePlayHeaderTexture, ScaleMode.StretchToFill,true);
+		GUI.DrawTexture(header,GamePlayHeaderTexture, ScaleMode.StretchToFill,true);
 
 		if(displayScore<getLevel().getScore())
 		{
@@ -568,10 +568,10 @@ public class GameManager : MonoBehaviour {
 
 		if(level.IsScoreObjective())
 		{
-			Rect barRect = new Rect(0,0,Screen.width /1.945f,footer.height*0.405f);
+			Rect barRect = new Rect(0,0,Screen.width /1.945f,header.height*0.405f);
 			
 
-			GUI.BeginGroup (new Rect (Screen.width /4.11f, footer.height*0.595f, 0, footer.height*0.405f) {width = barRect.width * Mathf.Clamp(displayPercent,0,100) / 100f });
+			GUI.BeginGroup (new Rect (Screen.width /4.11f, header.height*0.595f, 0, header.height*0.405f) {width = barRect.width * Mathf.Clamp(displayPercent,0,100) / 100f });
 			GUI.DrawTexture(barRect, ScoreBarBackground, ScaleMode.StretchToFill, true);
 			GUI.EndGroup();
 		}
@@ -580,23 +580,23 @@ public class GameManager : MonoBehaviour {
 		{
 			gameStyle.alignment = TextAnchor.UpperLeft;
 			
-			GUI.DrawTexture(new Rect(footer.width * 0.44f,footer.height * 0.63f,footer.height * 0.17f,footer.height * 0.17f),vegetablesIcon, ScaleMode.ScaleToFit,true);
+			GUI.DrawTexture(new Rect(header.width * 0.44f,header.height * 0.63f,header.height * 0.17f,header.height * 0.17f),vegetablesIcon, ScaleMode.ScaleToFit,true);
 			
-			GUI.Label(new Rect(footer.width * 0.5f,footer.height * 0.65f,Screen.width,footer.height * 0.1f),"x "+level.GetVegetables(),gameStyle);
+			GUI.Label(new Rect(header.width * 0.5f,header.height * 0.65f,Screen.width,header.height * 0.1f),"x "+level.GetVegetables(),gameStyle);
 		}
 		else if(level.GetFishCount()>0)
 		{
 			gameStyle.alignment = TextAnchor.UpperLeft;
 			
-			GUI.DrawTexture(new Rect(footer.width * 0.4f,footer.height * 0.63f,footer.height * 0.27f,footer.height * 0.22f),FishIcon, ScaleMode.ScaleToFit,true);
+			GUI.DrawTexture(new Rect(header.width * 0.4f,header.height * 0.63f,header.height * 0.27f,header.height * 0.22f),FishIcon, ScaleMode.ScaleToFit,true);
 			
-			GUI.Label(new Rect(footer.width * 0.5f,footer.height * 0.65f,Screen.width,footer.height * 0.1f),"x "+level.GetFishCount(),gameStyle);
+			GUI.Label(new Rect(header.width * 0.5f,header.height * 0.65f,Screen.width,header.height * 0.1f),"x "+level.GetFishCount(),gameStyle);
 		}
 		else
 		{
 			gameStyle.alignment = TextAnchor.UpperCenter;
 
-			GUI.Label(new Rect(0,footer.height * 0.65f,Screen.width,footer.height * 0.1f),displayScore.ToString(),gameStyle);
+			GUI.Label(new Rect(0,header.height * 0.65f,Screen.width,header.height * 0.1f),displayScore.ToString(),gameStyle);
 		}
 
 
@@ -626,7 +626,7 @@ public class GameManager : MonoBehaviour {
 			
 		if(getLevel().getMaxMoves()>=0)
 		{	
-			GUI.DrawTexture(new Rect(Screen.width * 0.035f,footer.height * 0.48f,Screen.width * 0.14f,Screen.width * 0.06f),moves, ScaleMode.ScaleToFit,true);
+			GUI.DrawTexture(new Rect(Screen.width * 0.035f,header.height * 0.48f,Screen.width * 0.14f,Screen.width * 0.06f),moves, ScaleMode.ScaleToFit,true);
 			
 			gameStyle.alignment = TextAnchor.MiddleLeft;
 			
@@ -644,7 +644,7 @@ public class GameManager : MonoBehaviour {
 
 			if(showMoves)
 			{
-				Rect moveRect = new Rect(Screen.width * 0.188f,footer.height * 0.5f,Screen.width * 0.1f,Screen.width * 0.06f);
+				Rect moveRect = new Rect(Screen.width * 0.188f,header.height * 0.5f,Screen.width * 0.1f,Screen.width * 0.06f);
 				
 				gameStyle.normal.textColor = Color.white;
 				
@@ -670,7 +670,7 @@ public class GameManager : MonoBehaviour {
 		{
 			gameStyle.fontSize = Util.getFontSize(Util.FontSizeMode.Bigger);
 
-			GUI.DrawTexture(new Rect(Screen.width * 0.035f,footer.height * 0.1f,Screen.width * 0.09f,Screen.width * 0.09f),clock, ScaleMode.ScaleToFit,true);
+			GUI.DrawTexture(new Rect(Screen.width * 0.035f,header.height * 0.1f,Screen.width * 0.09f,Screen.width * 0.09f),clock, ScaleMode.ScaleToFit,true);
 
 			gameStyle.alignment = TextAnchor.MiddleLeft;
 
@@ -689,7 +689,7 @@ public class GameManager : MonoBehaviour {
 
 				if(showClock)
 				{
-					Rect clockRect = new Rect(Screen.width * 0.14f,footer.height * 0.1f,Screen.width * 0.16f,Screen.width * 0.1f);
+					Rect clockRect = new Rect(Screen.width * 0.14f,header.height * 0.1f,Screen.width * 0.16f,Screen.width * 0.1f);
 				
 					gameStyle.normal.textColor = Color.yellow;
 					
@@ -726,16 +726,16 @@ public class GameManager : MonoBehaviour {
 		
 		gameStyle.normal.textColor = Color.black;
 
-		GUI.Label(new Rect(Screen.width * 0.03f + 1,footer.height * 0.22f + 1,Screen.width,footer.height * 0.2f),LevelFactory.RubyCount.ToString(),gameStyle);
-		GUI.Label(new Rect(Screen.width * 0.03f - 1,footer.height * 0.22f - 1,Screen.width,footer.height * 0.2f),LevelFactory.RubyCount.ToString(),gameStyle);
+		GUI.Label(new Rect(Screen.width * 0.03f + 1,header.height * 0.22f + 1,Screen.width,header.height * 0.2f),LevelFactory.RubyCount.ToString(),gameStyle);
+		GUI.Label(new Rect(Screen.width * 0.03f - 1,header.height * 0.22f - 1,Screen.width,header.height * 0.2f),LevelFactory.RubyCount.ToString(),gameStyle);
 
 		gameStyle.normal.textColor = Color.white;
 
-		GUI.Label(new Rect(Screen.width * 0.03f,footer.height * 0.22f,Screen.width,footer.height * 0.2f),LevelFactory.RubyCount.ToString(),gameStyle);
+		GUI.Label(new Rect(Screen.width * 0.03f,header.height * 0.22f,Screen.width,header.height * 0.2f),LevelFactory.RubyCount.ToString(),gameStyle);
 
 		if(GameStatus == GameStatusList.Ready && allowMove)
 		{
-			if(GUI.Button(new Rect(Screen.width * 0.32f,footer.height * 0.1f,Screen.width * 0.12f,Screen.height * 0.08f),string.Empty,gameStyle))
+			if(GUI.Button(new Rect(Screen.width * 0.32f,header.height * 0.1f,Screen.width * 0.12f,Screen.height * 0.08f),string.Empty,gameStyle))
 			{
 				PlaySound(ClickSound,1.0f);
 				
@@ -744,7 +744,7 @@ public class GameManager : MonoBehaviour {
 				Instantiate(Resources.Load("Prefabs/Shop") as GameObject, this.transform.position, Quaternion.identity);
 			}
 
-			if(GUI.Button(new Rect(Screen.width * 0.67f,footer.height * 0.1f,Screen.width * 0.12f,Screen.height * 0.08f),string.Empty,gameStyle))
+			if(GUI.Button(new Rect(Screen.width * 0.67f,header.height * 0.1f,Screen.width * 0.12f,Screen.height * 0.08f),string.Empty,gameStyle))
 			{
 				PlaySound(ClickSound,1.0f);
 				
@@ -1124,19 +1124,19 @@ public class GameManager : MonoBehaviour {
 							
 							GameObject fan = (GameObject)Instantiate(fanPrefab, new Vector3(column, row, 1f), Quaternion.identity);
 							
-							Fan fanneo = fan.GetComponent<Fan>();
+							Fan fanObj = fan.GetComponent<Fan>();
 							
-							fanneo.column = column;
-							fanneo.row = row;
-							fanneo.Active = true;
+							fanObj.column = column;
+							fanObj.row = row;
+							fanObj.Active = true;
 
 							if(level.getLevelMapItemAtLocation(column, row)==43)
 							{
-								fanneo.Angry = true;
+								fanObj.Angry = true;
 							}
 							else
 							{
-								fanneo.Angry = false;
+								fanObj.Angry = false;
 							}
 							
 							level.setGameObjectLocation(column,row,fan);
@@ -1151,11 +1151,11 @@ public class GameManager : MonoBehaviour {
 							
 							GameObject fanswitch = (GameObject)Instantiate(fanSwitchPrefab, new Vector3(column, row, 1f), Quaternion.identity);
 							
-							FanSwitch fanswitchneo = fanswitch.GetComponent<FanSwitch>();
+							FanSwitch fanSwitchObj = fanswitch.GetComponent<FanSwitch>();
 							
-							fanswitchneo.column = column;
-							fanswitchneo.row = row;
-							fanswitchneo.Active = true;
+							fanSwitchObj.column = column;
+							fanSwitchObj.row = row;
+							fanSwitchObj.Active = true;
 							
 							level.setGameObjectLocation(column,row,fanswitch);
 
@@ -1907,15 +1907,15 @@ public class GameManager : MonoBehaviour {
 			for(int counter = 0;counter<cellBackgrounds.Length;counter++)
 				Destroy(cellBackgrounds[counter]);
 
-			for(int row = 0;row < level.GetColumns();row++)
+			for(int column = 0;column < level.GetColumns();column++)
 			{
-				for(int column = 0;column < level.GetRows();column++)
+				for(int row = 0;row < level.GetRows();row++)
 				{
-					var GameObject = level.getGameObjectAtLocation(row, column);
+					var cellObject = level.getGameObjectAtLocation(column, row);
 					
-					if(GameObject)
+					if(cellObject)
 					{
-						Destroy(GameObject);
+						Destroy(cellObject);
 					}
 				}
 			}
@@ -2756,11 +2756,11 @@ public class GameManager : MonoBehaviour {
 		
 		for(int index = 0; index < neighbors.Count; index ++)
 		{
-			GameObject GameObject = level.getGameObjectAtLocation(Mathf.FloorToInt(neighbors[index].x), Mathf.FloorToInt(neighbors[index].y));
+			GameObject blockObject = level.getGameObjectAtLocation(Mathf.FloorToInt(neighbors[index].x), Mathf.FloorToInt(neighbors[index].y));
 			
-			if(GameObject)
+			if(blockObject)
 			{
-				BrickHelper brick = GameObject.GetComponent<BrickHelper>();
+				BrickHelper brick = blockObject.GetComponent<BrickHelper>();
 				
 				if(brick)
 				{
@@ -2769,11 +2769,11 @@ public class GameManager : MonoBehaviour {
 				}
 			}
 			
-			GameObject GameObject2 = level.getGhostAtLocation(Mathf.FloorToInt(neighbors[index].x), Mathf.FloorToInt(neighbors[index].y));
+			GameObject ghostObject = level.getGhostAtLocation(Mathf.FloorToInt(neighbors[index].x), Mathf.FloorToInt(neighbors[index].y));
 			
-			if(GameObject2)
+			if(ghostObject)
 			{
-				BrickHelper brick = GameObject2.GetComponent<BrickHelper>();
+				BrickHelper brick = ghostObject.GetComponent<BrickHelper>();
 				
 				if(brick)
 				{
@@ -3115,8 +3115,8 @@ public class GameManager : MonoBehaviour {
 
 			if(isObjectDropped)
 			{
-				GameObject GameObject = (GameObject)Instantiate(prefabFruit, this.transform.position, Quaternion.identity);
-				fruit = GameObject.GetComponent<Fruit>();
+				GameObject droppedObject = (GameObject)Instantiate(prefabFruit, this.transform.position, Quaternion.identity);
+				fruit = droppedObject.GetComponent<Fruit>();
 			}
 			else
 			{

@@ -30,23 +30,23 @@ public class Glass : MonoBehaviour {
 
         if(ChainBreakEffectPrefab)
         {
-            var parent = Instantiate(ChainBreakEffectPrefab, p, Quaternion.identity) as GameObject;
-            parent.renderer.enabled = false;
-            ChainBreakAnimation = parent.GetComponent<UVAnimation>();
+            var effectObject = Instantiate(ChainBreakEffectPrefab, p, Quaternion.identity) as GameObject;
+            effectObject.renderer.enabled = false;
+            ChainBreakAnimation = effectObject.GetComponent<UVAnimation>();
             ChainBreakAnimation.Paused = true;
         }
         if(HardGlassHitEffectPrefab)
         {
-            var parent = Instantiate(HardGlassHitEffectPrefab, p, Quaternion.identity) as GameObject;
-            parent.renderer.enabled = false;
-            HardGlassAnimation = parent.GetComponent<UVAnimation>();
+            var effectObject = Instantiate(HardGlassHitEffectPrefab, p, Quaternion.identity) as GameObject;
+            effectObject.renderer.enabled = false;
+            HardGlassAnimation = effectObject.GetComponent<UVAnimation>();
             HardGlassAnimation.Paused = true;
         }
         if(GlassDestroyEffectPrefab)
         {
-            var parent = Instantiate(GlassDestroyEffectPrefab, p, Quaternion.identity) as GameObject;
-            parent.renderer.enabled = false;
-            DestroyAnimation = parent.GetComponent<UVAnimation>();
+            var effectObject = Instantiate(GlassDestroyEffectPrefab, p, Quaternion.identity) as GameObject;
+            effectObject.renderer.enabled = false;
+            DestroyAnimation = effectObject.GetComponent<UVAnimation>();
             DestroyAnimation.Paused = true;
         }
     }

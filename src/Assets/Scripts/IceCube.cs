@@ -33,14 +33,14 @@ public class IceCube : MonoBehaviour {
         }
 
         Vector3 p = new Vector3(transform.position.x, transform.position.y, 0.8f);
-        var parent = Instantiate(DestroyEffectPrefab, p, Quaternion.identity) as GameObject;
-        parent.SetActive(false);
-        DestroyEffectAnim = parent.GetComponent<UVAnimation>();
+        var effectObject = Instantiate(DestroyEffectPrefab, p, Quaternion.identity) as GameObject;
+        effectObject.SetActive(false);
+        DestroyEffectAnim = effectObject.GetComponent<UVAnimation>();
         DestroyEffectAnim.Paused = true;
 
-        parent = Instantiate(AngryIceDestroyEffect, p, Quaternion.identity) as GameObject;
-        parent.SetActive(false);
-        AngryIceDestroyEffectAnim = parent.GetComponent<UVAnimation>();
+        effectObject = Instantiate(AngryIceDestroyEffect, p, Quaternion.identity) as GameObject;
+        effectObject.SetActive(false);
+        AngryIceDestroyEffectAnim = effectObject.GetComponent<UVAnimation>();
         AngryIceDestroyEffectAnim.Paused = true;
 
     }
@@ -59,10 +59,10 @@ public class IceCube : MonoBehaviour {
     void Freeze()
     {
         if (manager.GameStatus != GameManager.GameStatusList.Ready || !manager.allowMove || manager.isSwapping) return;
-        List<Fruit> s = manager.getLevel().getNeighborFruits(column, row, false);
-        for (int i = 0; i < s.Count; i++)
+        List<Fruit> neighbors = manager.getLevel().getNeighborFruits(column, row, false);
+        for (int i = 0; i < neighbors.Count; i++)
         {
-            Fruit f = s[i];
+            Fruit f = neighbors[i];
             if (!f.isBomb() && !f.isLocked() && !f.isDestroyed() && f.isLanded)
             {
                 if (manager.getLevel().getLevelMapItemAtLocation(f.column, f.row) >= 1 && manager.getLevel().getLevelMapItemAtLocation(f.column, f.row) <= 5)

@@ -712,57 +712,12 @@ namespace AssemblyCSharp
 			List<List<MatchPoint>> matchFound = new List<List<MatchPoint>>();
 			for (int j = rows-1; j >= 0; j--) {
 				string currentTag=string.Empty;
-				List<MatchPoint> verticalMatch= new List<MatchPoint>();
+				List<MatchPoint> horizontalMatch= new List<MatchPoint>();
 				for (int i = columns-1; i >= 0; i--) {
 					bool isFruitAccepted=false;
 					if(getFruitAtLocation(i,j)!=null){
 						Fruit fruit=getFruitAtLocation(i,j);
 						if(fruit.tag!="ruby" && !fruit.isDestroyed() && !fruit.IsVegetable && !fruit.isCherry()){
-							isFruitAccepted=true;
-						}
-					}
-					if(isFruitAccepted){
-						if(currentTag==string.Empty){
-							currentTag=getFruitAtLocation(i,j).tag;
-						}
-						if(getFruitAtLocation(i,j).tag==currentTag){
-							MatchPoint mpoint= new MatchPoint();
-							mpoint.column=i;
-							mpoint.row=j;
-							mpoint.tag=getFruitAtLocation(i,j).tag;
-							verticalMatch.Add(mpoint);
-						}else{
-							if(verticalMatch.Count>=3){
-								matchFound.Add (verticalMatch);
-							}
-							verticalMatch=new List<MatchPoint>();
-							currentTag=getFruitAtLocation(i,j).tag;
-							MatchPoint mpoint= new MatchPoint();
-							mpoint.column=i;
-							mpoint.row=j;
-							mpoint.tag=getFruitAtLocation(i,j).tag;
-							verticalMatch.Add(mpoint);
-						}
-					}else{
-						if(verticalMatch.Count>=3){
-							matchFound.Add (verticalMatch);
-						}
-						currentTag=string.Empty;
-						verticalMatch=new List<MatchPoint>();
-					}
-				}
-				if(verticalMatch.Count>=3){
-					matchFound.Add (verticalMatch);
-				}
-			}
-			for (int i = 0; i < columns; i++) {
-				string currentTag=string.Empty;
-				List<MatchPoint> horizontalMatch=new List<MatchPoint>();
-				for (int j = 0; j < rows; j++) {
-					bool isFruitAccepted=false;
-					if(getFruitAtLocation(i,j)!=null){
-						Fruit fruit=getFruitAtLocation(i,j);
-						if(!fruit.isDestroyed() && !fruit.IsVegetable && !fruit.isCherry() && fruit.tag!="ruby"){
 							isFruitAccepted=true;
 						}
 					}
@@ -798,6 +753,51 @@ namespace AssemblyCSharp
 				}
 				if(horizontalMatch.Count>=3){
 					matchFound.Add (horizontalMatch);
+				}
+			}
+			for (int i = 0; i < columns; i++) {
+				string currentTag=string.Empty;
+				List<MatchPoint> verticalMatch=new List<MatchPoint>();
+				for (int j = 0; j < rows; j++) {
+					bool isFruitAccepted=false;
+					if(getFruitAtLocation(i,j)!=null){
+						Fruit fruit=getFruitAtLocation(i,j);
+						if(!fruit.isDestroyed() && !fruit.IsVegetable && !fruit.isCherry() && fruit.tag!="ruby"){
+							isFruitAccepted=true;
+						}
+					}
+					if(isFruitAccepted){
+						if(currentTag==string.Empty){
+							currentTag=getFruitAtLocation(i,j).tag;
+						}
+						if(getFruitAtLocation(i,j).tag==currentTag){
+							MatchPoint mpoint= new MatchPoint();
+							mpoint.column=i;
+							mpoint.row=j;
+							mpoint.tag=getFruitAtLocation(i,j).tag;
+							verticalMatch.Add(mpoint);
+						}else{
+							if(verticalMatch.Count>=3){
+								matchFound.Add (verticalMatch);
+							}
+							verticalMatch=new List<MatchPoint>();
+							currentTag=getFruitAtLocation(i,j).tag;
+							MatchPoint mpoint= new MatchPoint();
+							mpoint.column=i;
+							mpoint.row=j;
+							mpoint.tag=getFruitAtLocation(i,j).tag;
+							verticalMatch.Add(mpoint);
+						}
+					}else{
+						if(verticalMatch.Count>=3){
+							matchFound.Add (verticalMatch);
+						}
+						currentTag=string.Empty;
+						verticalMatch=new List<MatchPoint>();
+					}
+				}
+				if(verticalMatch.Count>=3){
+					matchFound.Add (verticalMatch);
 				}
 			}
 

@@ -129,7 +129,7 @@ public class MenuGui : MonoBehaviour {
 		float frameScale = frameCounter*(Screen.height/800f);
 		
 		Rect LogoRectGlow = new Rect(screenWidth * 0.516f - frameScale/2, screenHeight * 0.42f - frameScale/2, screenWidth * 0.4f + frameScale, screenHeight * 0.18f + frameScale);
-		Rect PlayRectGlow = new Rect(screenWidth * 0.46f - frameScale/2, screenHeight * 0.64f - frameScale/2, screenWidth * 0.45f + frameScale, screenHeight * 0.1f + frameScale);
+		Rect HighScoresRectGlow = new Rect(screenWidth * 0.46f - frameScale/2, screenHeight * 0.64f - frameScale/2, screenWidth * 0.45f + frameScale, screenHeight * 0.1f + frameScale);
 		
 		Rect GooglePlusRect = new Rect(screenWidth * 0.57f, screenHeight * 0.01f, screenWidth * 0.12f, screenWidth * 0.12f);
 		Rect FacebookRect = new Rect(screenWidth * 0.85f, screenHeight * 0.01f, screenWidth * 0.12f, screenWidth * 0.12f);
@@ -171,11 +171,11 @@ public class MenuGui : MonoBehaviour {
 		}		
 		
 		if(SocialConnect.getInstance().IsLoggedIn()) {
-			GUI.DrawTexture(PlayRectGlow, HighScoresButton, ScaleMode.ScaleToFit, true, HighScoresButton.height/HighScoresButton.width);
+			GUI.DrawTexture(HighScoresRectGlow, HighScoresButton, ScaleMode.ScaleToFit, true, HighScoresButton.height/HighScoresButton.width);
 		} else {
-			GUI.DrawTexture(PlayRectGlow, ConnectButton, ScaleMode.ScaleToFit, true, ConnectButton.height/ConnectButton.width);
+			GUI.DrawTexture(HighScoresRectGlow, ConnectButton, ScaleMode.ScaleToFit, true, ConnectButton.height/ConnectButton.width);
 		}
-		if(GUI.Button(PlayRectGlow, "   ", noBackground) && IsActive) {
+		if(GUI.Button(HighScoresRectGlow, "   ", noBackground) && IsActive) {
 			PlaySound(ClickSound);
 			if(SocialConnect.getInstance().IsLoggedIn()) {
 				ShowLeaderboard();

@@ -36,12 +36,12 @@ public class ScoreText : MonoBehaviour {
         GetComponent<Renderer>().material.SetTextureOffset("_MainTex", offset);
         GetComponent<Renderer>().material.SetTextureScale("_MainTex", size);
 
-        float px = 0.32f;
+        float z = 0.32f;
 
-        if (messageId == 7) px = 0.3f;
-        if (messageId == 8) px = 0.3f;
+        if (messageId == 7) z = 0.3f;
+        if (messageId == 8) z = 0.3f;
 
-        transform.position = new Vector3((manager.getLevel().GetColumns() - 1) / 2.0f, (manager.getLevel().GetRows() - 1) / 2.0f, px);
+        transform.position = new Vector3((manager.getLevel().GetColumns() - 1) / 2.0f, (manager.getLevel().GetRows() - 1) / 2.0f, z);
 
         StartCoroutine(ShowMessageEffect(messageId));
     }

@@ -35,12 +35,12 @@ public class SeaShell : MonoBehaviour {
     private void UpdateMaterial(){
         int IdleFrame = 3 - health;
 
-        Vector2 offset = new Vector2(1.0f / uvAnimationTileX, 1.0f / uvAnimationTileY);
+        Vector2 size = new Vector2(1.0f / uvAnimationTileX, 1.0f / uvAnimationTileY);
         int uIndex = Mathf.FloorToInt(Mathf.FloorToInt(IdleFrame) % uvAnimationTileX);
         int vIndex = Mathf.FloorToInt(Mathf.FloorToInt(IdleFrame) / uvAnimationTileX);
-        Vector2 texOffset = new Vector2(uIndex * offset.x, 1.0f - offset.y - (vIndex * offset.y));
+        Vector2 texOffset = new Vector2(uIndex * size.x, 1.0f - size.y - (vIndex * size.y));
         
         renderer.material.SetTextureOffset("_MainTex", texOffset);
-        renderer.material.SetTextureScale("_MainTex", offset);
+        renderer.material.SetTextureScale("_MainTex", size);
     }
 }

@@ -82,11 +82,11 @@ public class Spider : MonoBehaviour
 			}
 			else
 			{
-				GameObject gameObject = (GameObject)Instantiate(WebPrefab, new Vector3(transform.position.x, transform.position.y, 1.01f), Quaternion.identity);
-				Web component = gameObject.GetComponent<Web>();
-				component.column = randomFruit.column;
-				component.row = randomFruit.row;
-				manager.getLevel().setGameObjectLocation(randomFruit.column, randomFruit.row, gameObject);
+				GameObject webObject = (GameObject)Instantiate(WebPrefab, new Vector3(transform.position.x, transform.position.y, 1.01f), Quaternion.identity);
+				Web web = webObject.GetComponent<Web>();
+				web.column = randomFruit.column;
+				web.row = randomFruit.row;
+				manager.getLevel().setGameObjectLocation(randomFruit.column, randomFruit.row, webObject);
 				manager.getLevel().setLevelMapItemAtLocation(randomFruit.column, randomFruit.row, 53);
 				manager.CheckGameOver();
 				manager.PlaySound(WebSound, 0.8f);
@@ -154,12 +154,12 @@ public class Spider : MonoBehaviour
 		{
 			index = 0f;
 		}
-		Vector2 vector = new Vector2(1f / uvAnimationTileX, 1f / uvAnimationTileY);
+		Vector2 size = new Vector2(1f / uvAnimationTileX, 1f / uvAnimationTileY);
 		float frameX = Mathf.FloorToInt(Mathf.FloorToInt(index) % uvAnimationTileX);
 		float frameY = Mathf.FloorToInt(Mathf.FloorToInt(index) / uvAnimationTileX);
-		Vector2 value = new Vector2(frameX * vector.x, 1f - vector.y - frameY * vector.y);
-		renderer.material.SetTextureOffset("_MainTex", value);
-		renderer.material.SetTextureScale("_MainTex", vector);
+		Vector2 offset = new Vector2(frameX * size.x, 1f - size.y - frameY * size.y);
+		renderer.material.SetTextureOffset("_MainTex", offset);
+		renderer.material.SetTextureScale("_MainTex", size);
 	}
 
 	public void OnHit()

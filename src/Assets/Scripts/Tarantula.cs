@@ -53,37 +53,37 @@ public class Tarantula : MonoBehaviour
 		{
 			return;
 		}
-		List<Vector2> list = new List<Vector2>();
-		list.Add(new Vector2(column - 1, row));
-		list.Add(new Vector2(column + 1, row));
-		list.Add(new Vector2(column, row + 1));
-		list.Add(new Vector2(column, row - 1));
-		for (int i = 0; i < list.Count; i++)
+		List<Vector2> neighbors = new List<Vector2>();
+		neighbors.Add(new Vector2(column - 1, row));
+		neighbors.Add(new Vector2(column + 1, row));
+		neighbors.Add(new Vector2(column, row + 1));
+		neighbors.Add(new Vector2(column, row - 1));
+		for (int i = 0; i < neighbors.Count; i++)
 		{
-			Vector2 value = list[i];
-			int swapIndex = Random.Range(i, list.Count);
-			list[i] = list[swapIndex];
-			list[swapIndex] = value;
+			Vector2 tmp = neighbors[i];
+			int swapIndex = Random.Range(i, neighbors.Count);
+			neighbors[i] = neighbors[swapIndex];
+			neighbors[swapIndex] = tmp;
 		}
-		for (int j = 0; j < list.Count; j++)
+		for (int j = 0; j < neighbors.Count; j++)
 		{
-			Fruit fruitAtLocation = manager.getLevel().getFruitAtLocation(Mathf.FloorToInt(list[j].x), Mathf.FloorToInt(list[j].y));
+			Fruit fruitAtLocation = manager.getLevel().getFruitAtLocation(Mathf.FloorToInt(neighbors[j].x), Mathf.FloorToInt(neighbors[j].y));
 			if (!fruitAtLocation)
 			{
 				continue;
 			}
-			if (lastPosX != list[j].x || lastPosY != list[j].y)
+			if (lastPosX != neighbors[j].x || lastPosY != neighbors[j].y)
 			{
 				if (!fruitAtLocation.isLocked() && !fruitAtLocation.isDestroyed())
 				{
-					if (!manager.getLevel().getGhostAtLocation(Mathf.FloorToInt(list[j].x), Mathf.FloorToInt(list[j].y)))
+					if (!manager.getLevel().getGhostAtLocation(Mathf.FloorToInt(neighbors[j].x), Mathf.FloorToInt(neighbors[j].y)))
 					{
 						isMoving = true;
 						manager.getLevel().setGhostLocation(column, row, null);
 						lastPosX = column;
 						lastPosY = row;
-						column = Mathf.FloorToInt(list[j].x);
-						row = Mathf.FloorToInt(list[j].y);
+						column = Mathf.FloorToInt(neighbors[j].x);
+						row = Mathf.FloorToInt(neighbors[j].y);
 						manager.getLevel().setGhostLocation(column, row, gameObject);
 						if (column < lastPosX)
 						{
@@ -112,11 +112,11 @@ public class Tarantula : MonoBehaviour
 	private IEnumerator MoveToPosition()
 	{
 		bool hasChanged = true;
-		GameObject obj = (GameObject)Instantiate(WebPrefab, new Vector3(lastPosX, lastPosY, 0.61f), Quaternion.identity);
-		Web component = obj.GetComponent<Web>();
-		component.column = lastPosX;
-		component.row = lastPosY;
-		manager.getLevel().setGameObjectLocation(lastPosX, lastPosY, obj);
+		GameObject webObject = (GameObject)Instantiate(WebPrefab, new Vector3(lastPosX, lastPosY, 0.61f), Quaternion.identity);
+		Web web = webObject.GetComponent<Web>();
+		web.column = lastPosX;
+		web.row = lastPosY;
+		manager.getLevel().setGameObjectLocation(lastPosX, lastPosY, webObject);
 		manager.getLevel().setLevelMapItemAtLocation(lastPosX, lastPosY, 53);
 		manager.PlaySound(WebSound, 0.8f);
 		while (hasChanged)
@@ -191,13 +191,13 @@ public class Tarantula : MonoBehaviour
 		{
 			return;
 		}
-		GameObject gameObject = (GameObject)Instantiate(SpiderPrefab, new Vector3(column, row, 1f), Quaternion.identity);
-		Spider component = gameObject.GetComponent<Spider>();
-		component.column = -1;
-		component.row = -1;
-		component.HasNest = false;
+		GameObject spiderObject = (GameObject)Instantiate(SpiderPrefab, new Vector3(column, row, 1f), Quaternion.identity);
+		Spider spider = spiderObject.GetComponent<Spider>();
+		spider.column = -1;
+		spider.row = -1;
+		spider.HasNest = false;
 		Fruit randomFruit = manager.getLevel().getRandomFruit(true, false);
-		component.Jump(randomFruit);
+		spider.Jump(randomFruit);
 	}
 
 	private void Update()
@@ -213,12 +213,12 @@ public class Tarantula : MonoBehaviour
 		{
 			index = moveOffset + healthOffset;
 		}
-		Vector2 vector = new Vector2(1f / uvAnimationTileX, 1f / uvAnimationTileY);
+		Vector2 size = new Vector2(1f / uvAnimationTileX, 1f / uvAnimationTileY);
 		float frameX = Mathf.FloorToInt(Mathf.FloorToInt(index) % uvAnimationTileX);
 		float frameY = Mathf.FloorToInt(Mathf.FloorToInt(index) / uvAnimationTileX);
-		Vector2 value = new Vector2(frameX * vector.x, 1f - vector.y - frameY * vector.y);
-		renderer.material.SetTextureOffset("_MainTex", value);
-		renderer.material.SetTextureScale("_MainTex", vector);
+		Vector2 offset = new Vector2(frameX * size.x, 1f - size.y - frameY * size.y);
+		renderer.material.SetTextureOffset("_MainTex", offset);
+		renderer.material.SetTextureScale("_MainTex", size);
 	}
 
 	public void OnHit()

@@ -278,8 +278,8 @@ public class Fruit : MonoBehaviour
 	#region Move Methods
 	void MoveToPosition()
 	{	
-		float coupX = transform.position.x;
-		float coupY = transform.position.y;
+		float posX = transform.position.x;
+		float posY = transform.position.y;
 		bool isMoving = false;
 		float dist = (moveSpeed + accelerator) * Time.smoothDeltaTime;
 		
@@ -292,41 +292,41 @@ public class Fruit : MonoBehaviour
 		int localColumn = column;
 		
 		//Y-Axis
-		if(coupY > localRow)
+		if(posY > localRow)
 		{
-			coupY -= dist;
-			if(coupY < localRow)
+			posY -= dist;
+			if(posY < localRow)
 			{
-				coupY = localRow;
+				posY = localRow;
 			}
 			isMoving = true;
 		}
-		if(coupY < localRow)
+		if(posY < localRow)
 		{
-			coupY += dist;
-			if(coupY > localRow)
+			posY += dist;
+			if(posY > localRow)
 			{
-				coupY = localRow;
+				posY = localRow;
 			}
 			isMoving = true;
 		}
 		
 		//X-Axis
-		if(coupX > localColumn)
+		if(posX > localColumn)
 		{
-			coupX -= dist;
-			if(coupX < localColumn)
+			posX -= dist;
+			if(posX < localColumn)
 			{
-				coupX = localColumn;
+				posX = localColumn;
 			}
 			isMoving = true;
 		}
-		if(coupX < localColumn)
+		if(posX < localColumn)
 		{
-			coupX += dist;
-			if(coupX > localColumn)
+			posX += dist;
+			if(posX > localColumn)
 			{
-				coupX = localColumn;
+				posX = localColumn;
 			}
 			isMoving = true;
 		}
@@ -339,7 +339,7 @@ public class Fruit : MonoBehaviour
 				accelerator = maxAccelerator;
 			}
 			
-			transform.position = new Vector3(coupX,coupY,transform.position.z);
+			transform.position = new Vector3(posX,posY,transform.position.z);
 		}
 		else
 		{
