@@ -399,7 +399,7 @@ namespace UnityEngine
 						if (Serialized(f)) f.SetValue(b, Remap(f.GetValue(b), map));
 			}
 			AwakeTree(clone);
-			return comp != null ? (Object)map[comp] : clone;
+			return comp != null ? map[comp] : clone;
 		}
 
 		static GameObject CloneTree(GameObject source, Transform parent, Dictionary<Object, Object> map)

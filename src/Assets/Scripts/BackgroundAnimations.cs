@@ -22,9 +22,8 @@ public class BackgroundAnimations : MonoBehaviour
 			bubbles = new List<Bubble>();
 			for (int i = 0; i < 60; i++)
 			{
-				GameObject gameObject = (GameObject)Instantiate(BubblePrefab, new Vector3(0f, 0f, 1.5f), Quaternion.identity);
-				Bubble component = gameObject.GetComponent<Bubble>();
-				CacheBubble(component);
+				GameObject bubbleObject = (GameObject)Instantiate(BubblePrefab, new Vector3(0f, 0f, 1.5f), Quaternion.identity);
+				CacheBubble(bubbleObject.GetComponent<Bubble>());
 			}
 			InvokeRepeating("CreateBubble", 0.5f, 0.5f);
 		}

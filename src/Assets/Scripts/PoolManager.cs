@@ -316,8 +316,7 @@ public class PoolManager : MonoBehaviour {
 		}
 			
 		GameObject newScoreText = (GameObject)Instantiate(ScoreTextPrefab, transform.position, Quaternion.identity);
-		ScoreText newInstance = newScoreText.GetComponent<ScoreText>();
-		return newInstance;
+		return newScoreText.GetComponent<ScoreText>();
 	}
 	
 	public void CacheScoreText(ScoreText scoreText) {

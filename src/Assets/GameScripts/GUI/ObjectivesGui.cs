@@ -262,7 +262,7 @@ public class GuiObjectives : MonoBehaviour
 			// objectives
 			if ( ShowTasks )
 			{
-				style.fontSize = (int)Mathf.FloorToInt(taskFontSize);
+				style.fontSize = Mathf.FloorToInt(taskFontSize);
 				GUI.Label( new Rect( levelPosition.x, levelPosition.y + boardHeight * 0.18f, levelPosition.width, levelPosition.height ),
 				          task1, 
 				          style
@@ -309,7 +309,7 @@ public class GuiObjectives : MonoBehaviour
 			// objectives
 			if ( ShowTasks )
 			{
-				style.fontSize = (int)Mathf.FloorToInt(taskFontSize);
+				style.fontSize = Mathf.FloorToInt(taskFontSize);
 				GUI.Label( new Rect( boardLeft + boardWidth * 0.13f, yPosition + boardHeight * 0.29f, boardWidth * 0.77f, boardHeight * 0.2f),
 				          task1,
 				          style
@@ -360,7 +360,7 @@ public class GuiObjectives : MonoBehaviour
 			// objectives
 			if ( ShowTasks )
 			{
-				style.fontSize = (int)Mathf.FloorToInt(taskFontSize);
+				style.fontSize = Mathf.FloorToInt(taskFontSize);
 				GUI.Label( new Rect( boardLeft + boardWidth * 0.13f, yPosition + boardHeight * 0.27f, boardWidth * 0.77f, boardHeight * 0.2f),
 				          task1,
 				          style

@@ -47,7 +47,7 @@ using UnityEngine;
 			 }
 			
 			 //update player prefs
-			 PlayerPrefs.SetInt("expert-levels", (int)lastUnlockedLevel);
+			 PlayerPrefs.SetInt("expert-levels", lastUnlockedLevel);
 			
 			 //update each level
 			 for (int i = 0; i < LevelHistory.Count; i++)
