@@ -37,7 +37,7 @@ public class Pumpkin : MonoBehaviour {
 
 		this.renderer.enabled = false;
 		Instantiate(this.ExplosionEffect, new Vector3(this.transform.position.x, this.transform.position.y, 0.7f), Quaternion.identity);
-		this.manager.getLevel().setLevelMapItemAtLocation(column, row, 1);
+		this.manager.getLevel().setLevelMapItemAtLocation(column, row, (int)LevelMap.MapItemsType.Nothing);
 		Destroy(this.gameObject);
 		yield return null;
 	}

@@ -11,7 +11,7 @@ public class Clam : MonoBehaviour {
 		if(broken) return;
 		broken = true;
 
-		GameManager.getInstance().getLevel().setLevelMapItemAtLocation(column, row, 1);
+		GameManager.getInstance().getLevel().setLevelMapItemAtLocation(column, row, (int)LevelMap.MapItemsType.Nothing);
 
 		Destroy(this.gameObject);
 	}

@@ -71,7 +71,7 @@ public class Coral : MonoBehaviour {
 		}
 
 		if(health <= 0){
-			manager.getLevel().setLevelMapItemAtLocation(column, row, 1);
+			manager.getLevel().setLevelMapItemAtLocation(column, row, (int)LevelMap.MapItemsType.Nothing);
 
 			Destroy(this.gameObject);
 		}else{

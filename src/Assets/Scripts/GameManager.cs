@@ -973,14 +973,14 @@ public class GameManager : MonoBehaviour {
 							if(ItemCode == 101)
 							{
 								target = fruits[0];
-								level.setLevelMapItemAtLocation(column,row,1);
+								level.setLevelMapItemAtLocation(column,row,(int)LevelMap.MapItemsType.Nothing);
 							}
 							
 							int FruitPowerUp = 0;
 
 							if(BoostCount>0)
 							{								
-								if(level.getLevelMapItemAtLocation(column, row)==1 || level.getLevelMapItemAtLocation(column, row)==10 || level.getLevelMapItemAtLocation(column, row)==11)
+								if(level.getLevelMapItemAtLocation(column, row)==(int)LevelMap.MapItemsType.Nothing || level.getLevelMapItemAtLocation(column, row)==10 || level.getLevelMapItemAtLocation(column, row)==11)
 								{
 									FruitPowerUp = 3;						
 
@@ -998,7 +998,7 @@ public class GameManager : MonoBehaviour {
 								}
 								else
 								{
-									level.setLevelMapItemAtLocation(column,row,1);
+									level.setLevelMapItemAtLocation(column,row,(int)LevelMap.MapItemsType.Nothing);
 								}
 							}
 							
@@ -1012,7 +1012,7 @@ public class GameManager : MonoBehaviour {
 								}
 								else
 								{
-									level.setLevelMapItemAtLocation(column,row,1);
+									level.setLevelMapItemAtLocation(column,row,(int)LevelMap.MapItemsType.Nothing);
 								}							
 							}
 							
@@ -1020,14 +1020,14 @@ public class GameManager : MonoBehaviour {
 							{
 								FruitPowerUp = 3;
 								
-								level.setLevelMapItemAtLocation(column,row,1);
+								level.setLevelMapItemAtLocation(column,row,(int)LevelMap.MapItemsType.Nothing);
 							}
 							
 							if(level.getLevelMapItemAtLocation(column, row)==5)
 							{
 								target = Resources.Load("Sprites/Cherries") as GameObject;
 
-								level.setLevelMapItemAtLocation(column,row,1);
+								level.setLevelMapItemAtLocation(column,row,(int)LevelMap.MapItemsType.Nothing);
 							}
 							
 							if(level.getLevelMapItemAtLocation(column, row)==27 || level.getLevelMapItemAtLocation(column, row)==13)
@@ -1049,7 +1049,7 @@ public class GameManager : MonoBehaviour {
 								}
 								else
 								{
-									level.setLevelMapItemAtLocation(column,row,1);
+									level.setLevelMapItemAtLocation(column,row,(int)LevelMap.MapItemsType.Nothing);
 								}							
 							}
 
@@ -1261,7 +1261,7 @@ public class GameManager : MonoBehaviour {
 							{
 								tarantula.Running = true;							
 								
-								level.setLevelMapItemAtLocation(column,row,1);
+								level.setLevelMapItemAtLocation(column,row,(int)LevelMap.MapItemsType.Nothing);
 							}
 							else
 							{					
@@ -1386,7 +1386,7 @@ public class GameManager : MonoBehaviour {
 				
 				level.setFruitLocation(col,row,juice);						
 
-				level.setLevelMapItemAtLocation(col,row,1);
+				level.setLevelMapItemAtLocation(col,row,(int)LevelMap.MapItemsType.Nothing);
 
 			break;
 			case "Jug":
@@ -1400,7 +1400,7 @@ public class GameManager : MonoBehaviour {
 				
 				level.setFruitLocation(col,row,jug);						
 
-				level.setLevelMapItemAtLocation(col,row,1);
+				level.setLevelMapItemAtLocation(col,row,(int)LevelMap.MapItemsType.Nothing);
 
 			break;
 			case "Ruby":
@@ -1414,7 +1414,7 @@ public class GameManager : MonoBehaviour {
 				
 				level.setFruitLocation(col,row,ruby);						
 
-				level.setLevelMapItemAtLocation(col,row,1);
+				level.setLevelMapItemAtLocation(col,row,(int)LevelMap.MapItemsType.Nothing);
 
 			break;
 			case "Ghost":
@@ -1430,7 +1430,7 @@ public class GameManager : MonoBehaviour {
 				ghost.column = col;
 				ghost.row = row;
 				
-				level.setLevelMapItemAtLocation(col,row,1);					
+				level.setLevelMapItemAtLocation(col,row,(int)LevelMap.MapItemsType.Nothing);					
 			break;
 			case "BlackGhost":
 				if(BlackGhostPrefab == null)
@@ -1445,7 +1445,7 @@ public class GameManager : MonoBehaviour {
 				blackGhost.column = col;
 				blackGhost.row = row;
 				
-				level.setLevelMapItemAtLocation(col,row,1);							
+				level.setLevelMapItemAtLocation(col,row,(int)LevelMap.MapItemsType.Nothing);							
 			break;
 			case "AngryBlackGhost":
 				if(BlackGhostPrefab == null)
@@ -1461,7 +1461,7 @@ public class GameManager : MonoBehaviour {
 				angryBlackGhost.row = row;
 				angryBlackGhost.DropGhost = true;
 				
-				level.setLevelMapItemAtLocation(col,row,1);							
+				level.setLevelMapItemAtLocation(col,row,(int)LevelMap.MapItemsType.Nothing);							
 			break;
 			case "Web":
 				GameObject webObj = (GameObject)Instantiate(WebPrefab, new Vector3(col, row, 0.65f), Quaternion.identity);
@@ -1489,7 +1489,7 @@ public class GameManager : MonoBehaviour {
 				witch.row = row;
 				witch.IsAngry = false;
 				
-				level.setLevelMapItemAtLocation(col,row,1);							
+				level.setLevelMapItemAtLocation(col,row,(int)LevelMap.MapItemsType.Nothing);							
 			break;
 			case "AngryWitch":
 				if(WitchPrefab == null)
@@ -1505,7 +1505,7 @@ public class GameManager : MonoBehaviour {
 				angryWitch.row = row;
 				angryWitch.IsAngry = true;
 				
-				level.setLevelMapItemAtLocation(col,row,1);							
+				level.setLevelMapItemAtLocation(col,row,(int)LevelMap.MapItemsType.Nothing);							
 			break;
 			case "Clam":
 				if(ClamPrefab == null)
@@ -1588,7 +1588,7 @@ public class GameManager : MonoBehaviour {
 				seaHorseObj.column = col;
 				seaHorseObj.row = row;
 				
-				level.setLevelMapItemAtLocation(col,row,1);							
+				level.setLevelMapItemAtLocation(col,row,(int)LevelMap.MapItemsType.Nothing);							
 			break;
 			case "MysteryCrate":
 				if(MysteryCratePrefab == null)
@@ -1622,7 +1622,7 @@ public class GameManager : MonoBehaviour {
 				
 				level.setGameObjectLocation(col,row,crab);
 				
-				level.setLevelMapItemAtLocation(col,row,1);							
+				level.setLevelMapItemAtLocation(col,row,(int)LevelMap.MapItemsType.Nothing);							
 			break;
 			case "PuffFish":
 				if(PuffFishPrefab == null)
@@ -1644,7 +1644,7 @@ public class GameManager : MonoBehaviour {
 
 				level.setGameObjectLocation(col,row,puffFish);
 				
-				level.setLevelMapItemAtLocation(col,row,1);							
+				level.setLevelMapItemAtLocation(col,row,(int)LevelMap.MapItemsType.Nothing);							
 			break;	
 			case "PuffFishBig":
 				if(PuffFishPrefab == null)
@@ -1663,7 +1663,7 @@ public class GameManager : MonoBehaviour {
 				
 				level.setGameObjectLocation(col,row,puffFishBig);
 				
-				level.setLevelMapItemAtLocation(col,row,1);							
+				level.setLevelMapItemAtLocation(col,row,(int)LevelMap.MapItemsType.Nothing);							
 			break;	
 		}	
 	}

@@ -68,7 +68,7 @@ public class Glass : MonoBehaviour {
         SetHealth(health-1);
         if(health == 0)
         {
-            manager.getLevel().setLevelMapItemAtLocation(column, row, 1);
+            manager.getLevel().setLevelMapItemAtLocation(column, row, (int)LevelMap.MapItemsType.Nothing);
             Destroy(this.gameObject);
         }
     }

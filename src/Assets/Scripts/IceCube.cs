@@ -85,7 +85,7 @@ public class IceCube : MonoBehaviour {
         {
             DestroyEffectAnim.Play();
         }
-        manager.getLevel().setLevelMapItemAtLocation(column, row, 1);
+        manager.getLevel().setLevelMapItemAtLocation(column, row, (int)LevelMap.MapItemsType.Nothing);
         Achievements.getInstance().OnIceCrash(angry);
         Destroy(this.gameObject);
     }

@@ -24,7 +24,7 @@ public class SeaShell : MonoBehaviour {
 
         if(health <= 0){
             Instantiate(DestroyEffect, new Vector3(column, row, 0.8f), Quaternion.identity);
-            GameManager.getInstance().getLevel().setLevelMapItemAtLocation(column, row, 1);
+            GameManager.getInstance().getLevel().setLevelMapItemAtLocation(column, row, (int)LevelMap.MapItemsType.Nothing);
             
             Destroy(this.gameObject);
         }else{

@@ -55,7 +55,7 @@ public class Spider : MonoBehaviour
 			yMoveSize = Mathf.Abs(transform.position.y - row) / 50f;
 			distance = Mathf.Abs(Vector3.Distance(transform.position, new Vector3(column, row, 0.64f)));
 			manager.getLevel().setLevelMapItemAtLocation(column, row, 55);
-			manager.getLevel().setLevelMapItemAtLocation(oldColumn, oldRow, 1);
+			manager.getLevel().setLevelMapItemAtLocation(oldColumn, oldRow, (int)LevelMap.MapItemsType.Nothing);
 			manager.getLevel().setGameObjectLocation(oldColumn, oldRow, null);
 			manager.getLevel().setGameObjectLocation(column, row, gameObject);
 			StartCoroutine(MoveToPosition(randomFruit));
@@ -175,7 +175,7 @@ public class Spider : MonoBehaviour
 			else
 			{
 				Instantiate(DestroyEffect, transform.position, Quaternion.identity);
-				manager.getLevel().setLevelMapItemAtLocation(column, row, 1);
+				manager.getLevel().setLevelMapItemAtLocation(column, row, (int)LevelMap.MapItemsType.Nothing);
 				Destroy(gameObject);
 			}
 		}

@@ -166,7 +166,7 @@ public class StarFish : MonoBehaviour {
 
         if(health == 0){
             //Update Item
-            manager.getLevel().setLevelMapItemAtLocation(column, row, 1);
+            manager.getLevel().setLevelMapItemAtLocation(column, row, (int)LevelMap.MapItemsType.Nothing);
 
             Destroy(this.gameObject);
         }else{

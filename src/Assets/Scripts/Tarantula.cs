@@ -232,7 +232,7 @@ public class Tarantula : MonoBehaviour
 		else
 		{
 			Instantiate(DestroyEffect, transform.position, Quaternion.identity);
-			manager.getLevel().setLevelMapItemAtLocation(column, row, 1);
+			manager.getLevel().setLevelMapItemAtLocation(column, row, (int)LevelMap.MapItemsType.Nothing);
 			Destroy(gameObject);
 		}
 	}

@@ -84,7 +84,7 @@ public class Web : MonoBehaviour
 		if (!isMoving)
 		{
 			Instantiate(DestroyEffect, transform.position, Quaternion.identity);
-			manager.getLevel().setLevelMapItemAtLocation(column, row, 1);
+			manager.getLevel().setLevelMapItemAtLocation(column, row, (int)LevelMap.MapItemsType.Nothing);
 			Destroy(gameObject);
 		}
 	}

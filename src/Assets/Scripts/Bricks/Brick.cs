@@ -93,7 +93,7 @@ public class Brick : MonoBehaviour {
 			if(DestroyEffectAnimation) {
 				DestroyEffectAnimation.Play();
 			}
-			GameManager.getInstance().getLevel().setLevelMapItemAtLocation(column,row,1);
+			GameManager.getInstance().getLevel().setLevelMapItemAtLocation(column,row,(int)LevelMap.MapItemsType.Nothing);
 			Destroy(gameObject);
 		}
 	}

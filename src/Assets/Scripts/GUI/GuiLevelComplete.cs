@@ -387,7 +387,7 @@ public class GuiLevelComplete : MonoBehaviour
         
         yield return new WaitForSeconds(0.5f);
 
-        if (manager.getLevel().getLevel() == 160 || manager.getLevel().getLevel() == 400)
+        if (manager.getLevel().getLevel() == LevelFactory.Ch1Levels || manager.getLevel().getLevel() == LevelFactory.Ch1Levels + LevelFactory.Ch2Levels)
         {
             manager.Kill();
             Application.LoadLevel("Chapters");

@@ -19,7 +19,7 @@ using UnityEngine;
 		 {
 			 if (CurrentChapter == 2)
 			 {
-				 return 160;
+				 return Ch1Levels;
 			 }
 			 return 0;
 		 }
@@ -64,7 +64,7 @@ using UnityEngine;
 		
 		 public static int getLastUnlockedChapter()
 		 {
-			 if (lastUnlockedLevel > 160) {
+			 if (lastUnlockedLevel > Ch1Levels) {
 			 	return 2;
 			 }
 			 return 1;
@@ -73,12 +73,12 @@ using UnityEngine;
 		 public static int getChapterLevelCount(int chapter)
 		 {
 			 if (chapter == 1){
-			 	return 160;
+			 	return Ch1Levels;
 			 }else if (chapter ==2)
 			 {
-				return MaxLevels - 160;
+				return MaxLevels - Ch1Levels;
 			 }
-			 return 160;
+			 return Ch1Levels;
 		 }
 		
 		 public static int getLastLockedLevel()
@@ -105,7 +105,7 @@ using UnityEngine;
 		 public static int getScoreCount(int chapter)
 		 {
 			 int min = 0;
-			 int max = 160;
+			 int max = Ch1Levels;
 			
 			 if (chapter == 2) {
 			 	min = Ch1Levels + 1;
@@ -139,7 +139,7 @@ using UnityEngine;
 		 public static int getStarCount(int chapter)
 		 {
 			 int min = 0;
-			 int max = 160;
+			 int max = Ch1Levels;
 			
 			 if (chapter == 2) {
 			 	min = Ch1Levels+1;
