@@ -1,5 +1,5 @@
 // The host's prefabs: in Unity these are prefab assets made in the editor, which the source does not
-// include, so the host builds them in code as WIRING.md lists (scripts, tags, renderers, colliders, the
+// include, so the host builds them in code (scripts, tags, renderers, colliders, the
 // prefab fields), registers those the code loads by path for Resources.Load (`Prefabs/...`, `Sprites/...`)
 // and keeps the others for the scene builder (Scenes.cs) to wire into fields. Art fields get blank
 // placeholders (Art, below).
@@ -59,7 +59,7 @@ public static class Prefabs
 		Done(complete);
 
 		// Board pieces loaded by path (GameManager sets their column and row). A BrickHelper lets a match
-		// next to the piece hit it (GameManager.cs:2762): given to the blockers whose hit needs no juice or jug.
+		// next to the piece hit it (GameManager.onFruitHit): given to the blockers whose hit needs no juice or jug.
 		Done(Make("Sprites/IceCube", "ice", typeof(IceCube), typeof(BrickHelper)));
 		Done(Make("Sprites/Coral", "brick", typeof(Coral), typeof(BrickHelper)));
 		Done(Make("Sprites/Clam", "brick", typeof(Clam)));

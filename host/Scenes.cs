@@ -1,5 +1,5 @@
 // The host's scenes: Unity loads LevelMenu, Chapters, LevelMap and LevelGame from scene files, which the
-// source does not include, so the host builds them in code as WIRING.md lists. The engine stand-in calls
+// source does not include, so the host builds them in code. The engine stand-in calls
 // Build from Application.LoadLevel; as when Unity loads a scene file, the scripts' fields are set here and
 // their Awake runs once the whole scene is built.
 using System;

@@ -1,4 +1,4 @@
-// Jobs 48-56: achievements, the ruby timer and save on quit, stats, the Facebook score, ads, and the
+// Achievements, the ruby timer and save on quit, stats, the Facebook score, ads, and the
 // animations and header that run beside play.
 using System;
 using System.IO;

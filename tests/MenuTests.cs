@@ -1,4 +1,4 @@
-// Menus and navigation (jobs 1-13): boot and save, Play, back key, settings, high scores, leaderboard,
+// Menus and navigation: boot and save, Play, back key, settings, high scores, leaderboard,
 // invites, links, achievements, chapters and the level map, each driven from the menu as a player would.
 using System;
 using System.Collections.Generic;

@@ -40,7 +40,7 @@ public static class FB
     public static readonly List<string> Permissions = new List<string>();
 
     // What the game asked, one line a call, e.g. "Login public_profile,user_friends,email",
-    // "API GET /v2.2/me/permissions", "API POST /v2.2/me/scores score=12", "Feed link=...; linkName=...",
+    // "API GET /v2.2/me/permissions", "API POST /v2.2/me/scores score=12", "Feed toId=...; link=...; linkName=...",
     // "AppRequest message=...; maxRecipients=5; title=...", "LogPurchase 0.99 USD platform=android; item=...".
     public static readonly List<string> Requests = new List<string>();
 
