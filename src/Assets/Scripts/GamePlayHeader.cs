@@ -85,8 +85,7 @@ public class GamePlayHeader : MonoBehaviour {
 		float width = bounds_max.x - bounds_min.x;
 		float height = width/this.ratio;
 		this.transform.localScale = new Vector3(width,height,1f);
-		var screenTopLeft = (Camera.main.ViewportToWorldPoint (new Vector3 (0, 1, 0)));
-		this.transform.position = new Vector3(Camera.main.transform.position.x, screenTopLeft.y - height / 2, 0.33f);
+		this.transform.position = new Vector3(Camera.main.transform.position.x, bounds_min.y - height / 2, 0.33f);
 
 		this.ScoreText.transform.position = new Vector3(this.transform.position.x, this.transform.position.y - (height * 0.225f), 0.3f);
 		this.ScoreText.renderer.enabled = true;
